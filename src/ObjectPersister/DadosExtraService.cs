@@ -94,7 +94,7 @@ namespace Caracterizacao.ObjectPersister
                 o.Ativo = p.Ativo;
                 o.ToEdit = p.PodeSerPreenchidoPeloUtilizador;
 
-                if (p.TipoResposta == Helpers.TiposResposta.Default || p.TipoResposta == Helpers.TiposResposta.OpcoesMultiplas)
+                if (p.TipoResposta == Helpers.TiposResposta.Opcoes || p.TipoResposta == Helpers.TiposResposta.OpcoesMultiplas)
                 {
                     o.OpcoesRespostas = p.Opcoes;
                 }
@@ -146,7 +146,7 @@ namespace Caracterizacao.ObjectPersister
                 o.Ativo = p.Ativo;
                 o.ToEdit = p.PodeSerPreenchidoPeloUtilizador;
 
-                if (p.TipoResposta == Helpers.TiposResposta.Default || p.TipoResposta == Helpers.TiposResposta.OpcoesMultiplas)
+                if (p.TipoResposta == Helpers.TiposResposta.Opcoes || p.TipoResposta == Helpers.TiposResposta.OpcoesMultiplas)
                 {
                     o.OpcoesRespostas = p.Opcoes;
                 }

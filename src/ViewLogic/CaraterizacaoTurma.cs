@@ -13,6 +13,7 @@ using Caracterizacao.Helpers;
 using Caracterizacao.Load;
 using MilaLia.Core.Extensions.Collections;
 using MilaLia.Core.Extensions.Statistical;
+using ServiceStack;
 using ServiceStack.Text;
 using System;
 using System.Collections.Generic;
