@@ -91,19 +91,14 @@ namespace InovarMais.Core.Extensions.Data
                 : table.Rows[0].Try(table.Columns[0].ColumnName, defaultValue);
         }
 
-        public static Dictionary<TKey, TValue> ToDictionary<TKey, TValue>(this DataTable table, string keyColumn, string valueColumn)
-        {
-            var result = new Dictionary<TKey, TValue>();
-            foreach (DataRow row in table.Rows)
-            {
-                result[row.Try(keyColumn, default(TKey))] = row.Try(valueColumn, default(TValue));
-            }
-            return result;
-        }
-
         public static Dictionary<int, string> ToDictionary(this DataTable table, string keyColumn, string valueColumn)
         {
-            return table.ToDictionary<int, string>(keyColumn, valueColumn);
+            var result = new Dictionary<int, string>();
+            foreach (DataRow row in table.Rows)
+            {
+                result[row.Try(keyColumn, 0)] = row.Try(valueColumn);
+            }
+            return result;
         }
     }
 }

@@ -60,10 +60,9 @@ namespace InovarMais.Core
         {
             using (var cnn = Open(bd, sql))
             {
-                var translated = Translate(sql);
-                var condition = Condition(ref translated);
+                var translated = Runnable(cnn, sql, parameters);
                 var table = new DataTable();
-                if (condition == null || Scalar(cnn, condition.Item1, parameters) == condition.Item2)
+                if (translated != null)
                 {
                     using (var cmd = Command(cnn, translated, parameters))
                     using (var reader = cmd.ExecuteReader())
@@ -84,9 +83,8 @@ namespace InovarMais.Core
         {
             using (var cnn = Open(bd, sql))
             {
-                var translated = Translate(sql);
-                var condition = Condition(ref translated);
-                if (condition != null && Scalar(cnn, condition.Item1, parameters) != condition.Item2)
+                var translated = Runnable(cnn, sql, parameters);
+                if (translated == null)
                 {
                     return 0;
                 }
@@ -139,27 +137,24 @@ namespace InovarMais.Core
             return cmd;
         }
 
-        static bool Scalar(SqliteConnection cnn, string sql, SqlParameter[] parameters)
+        /// <summary>
+        /// The translated statement, or null when it starts with "if [not] exists (select ..)" and
+        /// that condition does not hold.
+        /// </summary>
+        static string Runnable(SqliteConnection cnn, string sql, SqlParameter[] parameters)
         {
-            using (var cmd = Command(cnn, sql, parameters))
-            using (var reader = cmd.ExecuteReader())
-            {
-                return reader.Read();
-            }
-        }
-
-        /// <summary>Splits "if [not] exists (select ..) statement" into the select and the wanted outcome.</summary>
-        static Tuple<string, bool> Condition(ref string sql)
-        {
-            var m = Regex.Match(sql, @"^\s*if\s+(not\s+)?exists\s*\(", RegexOptions.IgnoreCase);
+            var translated = Translate(sql);
+            var m = Regex.Match(translated, @"^\s*if\s+(not\s+)?exists\s*\(", RegexOptions.IgnoreCase);
             if (!m.Success)
             {
-                return null;
+                return translated;
             }
-            var close = Closing(sql, m.Length - 1);
-            var select = sql.Substring(m.Length, close - m.Length);
-            sql = sql.Substring(close + 1);
-            return Tuple.Create(select, !m.Groups[1].Success);
+            var close = Closing(translated, m.Length - 1);
+            using (var cmd = Command(cnn, translated.Substring(m.Length, close - m.Length), parameters))
+            using (var reader = cmd.ExecuteReader())
+            {
+                return reader.Read() != m.Groups[1].Success ? translated.Substring(close + 1) : null;
+            }
         }
 
         static void Fill(DataTable table, SqliteDataReader reader)
@@ -242,11 +237,13 @@ namespace InovarMais.Core
                 var close = Closing(sql, m.Index + m.Length - 1);
                 var args = new List<string>();
                 int depth = 0, start = m.Index + m.Length;
+                bool quoted = false;
                 for (int i = start; i <= close; i++)
                 {
                     var c = sql[i];
-                    depth += c == '(' ? 1 : c == ')' ? -1 : 0;
-                    if ((c == ',' && depth == 0) || i == close)
+                    quoted ^= c == '\'';
+                    depth += quoted ? 0 : c == '(' ? 1 : c == ')' ? -1 : 0;
+                    if ((c == ',' && depth == 0 && !quoted) || i == close)
                     {
                         args.Add(Calls(sql.Substring(start, i - start), function, rewrite));
                         start = i + 1;

@@ -12,8 +12,6 @@ namespace InovarMais.Core.Interfaces.BdItemAndDbObject
         public class History
         {
             public int Version { get; set; }
-            public string Description { get; set; }
-            public string Author { get; set; }
         }
 
         readonly string name;
@@ -33,14 +31,13 @@ namespace InovarMais.Core.Interfaces.BdItemAndDbObject
         public History GetLastVersion()
         {
             CreateTable();
-            var table = SQL.Q(BdItem.Saga, @"select Version, Description, Author from _VersionedHistory
+            var table = SQL.Q(BdItem.Saga, @"select Version from _VersionedHistory
                 where Registry = @name order by Version desc limit 1", SQL.Parameter("name", name));
             if (table.Rows.Count == 0)
             {
                 return null;
             }
-            var row = table.Rows[0];
-            return new History { Version = row.Try("Version", 0), Description = row.Try("Description"), Author = row.Try("Author") };
+            return new History { Version = table.FirstCell(0) };
         }
 
         public void CreateVersion(string description, int version, string author)
