@@ -4,7 +4,7 @@
  * T-SQL that the library writes is translated to SQLite: "name.dbo.Table" reads the table from the
  * BdItem whose GetBdName is "name" (attached for that query), "dbo." is dropped, isnull, getdate,
  * datediff(day, ..), convert(varchar|datetime[, 105], ..), string "+" next to a literal and
- * "if [not] exists (..) statement" are rewritten. Nothing else of T-SQL is supported.
+ * "if [not] exists (..) statement" with information_schema.tables are rewritten. Nothing else of T-SQL is supported.
  */
 using System;
 using System.Collections.Concurrent;
@@ -205,6 +205,7 @@ namespace InovarMais.Core
         internal static string Translate(string sql)
         {
             sql = Regex.Replace(sql, @"\bdbo\.", "", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\binformation_schema\.tables\b", "(select name as table_name from sqlite_master where type = 'table')", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')", RegexOptions.IgnoreCase);
             sql = Calls(sql, "convert", args =>
