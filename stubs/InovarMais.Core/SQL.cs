@@ -205,6 +205,7 @@ namespace InovarMais.Core
         internal static string Translate(string sql)
         {
             sql = Regex.Replace(sql, @"\bdbo\.", "", RegexOptions.IgnoreCase);
+            sql = UnionMembers(sql);
             sql = Regex.Replace(sql, @"\binformation_schema\.tables\b", "(select name as table_name from sqlite_master where type = 'table')", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')", RegexOptions.IgnoreCase);
@@ -225,6 +226,26 @@ namespace InovarMais.Core
             sql = Regex.Replace(sql, @"('(?:[^']|'')*')\s*\+", "$1 ||");
             sql = Regex.Replace(sql, @"\+(\s*'(?:[^']|'')*'|\s*cast\()", "||$1");
             return sql;
+        }
+
+        /// <summary>"(select ..) union (select ..)": SQLite takes the members of a union without parentheses.</summary>
+        static string UnionMembers(string sql)
+        {
+            if (!Regex.IsMatch(sql, @"^\s*\(\s*select\b", RegexOptions.IgnoreCase))
+            {
+                return sql;
+            }
+            var open = sql.IndexOf('(');
+            var close = Closing(sql, open);
+            var union = Regex.Match(sql.Substring(close + 1), @"^\s*union(\s+all)?\s*\(", RegexOptions.IgnoreCase);
+            if (!union.Success)
+            {
+                return sql;
+            }
+            var open2 = close + union.Length;
+            var close2 = Closing(sql, open2);
+            return sql.Substring(open + 1, close - open - 1) + sql.Substring(close + 1, open2 - close - 1) + " "
+                + sql.Substring(open2 + 1, close2 - open2 - 1) + sql.Substring(close2 + 1);
         }
 
         static string Calls(string sql, string function, Func<List<string>, string> rewrite)
