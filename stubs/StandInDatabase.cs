@@ -62,5 +62,13 @@ namespace Stubs
             }
             return result;
         }
+
+        /// <summary>Adds one row to a stand-in table, the values passed as parameters in column order.</summary>
+        public static void Insert(BdItem bd, string table, params object[] values)
+        {
+            var names = values.Select((v, i) => "@p" + i).ToArray();
+            SQL.X(bd, "insert into " + table + " values (" + string.Join(", ", names) + ")",
+                values.Select((v, i) => SQL.Parameter(names[i], v)).ToArray());
+        }
     }
 }
