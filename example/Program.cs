@@ -14,9 +14,9 @@ using Caracterizacao.ViewLogic;
 using InovarMais.Core.Shared;
 using Stubs;
 
-static class Program
+public static class Program
 {
-    const int Ano = 2025;
+    public const int Ano = 2025;
 
     static void Main()
     {
@@ -108,7 +108,7 @@ static class Program
     static string Try(this Dictionary<string, string> d, string key) => d.TryGetValue(key, out var v) ? v : "";
 
     /// <summary>Students, guardians and lookups, and one class of each teaching type.</summary>
-    static void Seed()
+    public static void Seed()
     {
         var central = BdItem.Saga;
         var lookups = BdItem.LAB_RELATORIOS;
