@@ -56,7 +56,7 @@ public static class Program
         DadosExtraService.TogglePodeSubmeterNovamente("1001", Ano);
         Console.WriteLine("After toggle, may answer again: " + DadosExtraService.AlunoPodeResponderQuestionario("1001", Ano));
         DadosExtraService.SetPodeSubmeterNovamente("1001", Ano, false);
-        foreach (var grupo in DadosExtraService.GetExtrasAgrupados("1001", Ano, questionario.ID))
+        foreach (var grupo in DadosExtraService.GetExtrasAgrupados("1001", Ano, questionario.ID).Where(g => g.Value.Any(l => l.Resposta != "")))
         {
             Console.WriteLine($"  {grupo.Key}: " + string.Join("; ", grupo.Value.Where(l => l.Resposta != "").Select(l => l.Propriadade + " = " + l.Resposta)));
         }
@@ -158,6 +158,16 @@ public static class Program
         StandInDatabase.Insert(escola, "M_LinhaMatricula", 40, 4, 1, 1);
         StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 1, 40, 3, "2", 0);
         StandInDatabase.Insert(escola, "M_Matricula", 5, 3, 6, 32, 1, 1, "B", 0, 0, 0, 0, 0);
+
+        // Profij: Filipe failed a module last year.
+        StandInDatabase.Insert(escola, "M_Turma", 6, Ano - 1, 32);
+        StandInDatabase.Insert(escola, "M_Matricula", 8, 6, 6, 32, 1, 1, "B", 0, 0, 0, 0, 0);
+        StandInDatabase.Insert(escola, "M_LinhaMatriculaModulo", 1, 8);
+        StandInDatabase.Insert(escola, "M_LinhaMatriculaNotasModulo", 1, 0);
+        StandInDatabase.Insert(escola, "M_OfertaTurnoModulo", 1);
+        StandInDatabase.Insert(escola, "M_OfertaModular", 1, 1);
+        StandInDatabase.Insert(escola, "C_MatrizModular", 1, 77);
+        StandInDatabase.Insert(lookups, "Cursos_UFCD", 77, "Higiene e segurança");
 
         // Vocational: 10º year class; recurrent: 10º year adult class.
         foreach (var bd in new[] { BdItem.Profissional, BdItem.ENSINO_REGULAR })

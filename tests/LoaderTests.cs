@@ -35,6 +35,7 @@ namespace Caracterizacao.Tests
             Assert.Equal(new[] { "12", "12", "14" }, turma.Values.Select(a => a["Idade 15 Set"]).OrderBy(v => v));
             Assert.DoesNotContain(turma["1001"].Keys, k => k.StartsWith("LOAD_HELPER_"));
             Assert.Equal("Inglês", turma["1001"]["LE(I)"]);
+            Assert.Equal("Não", turma["1001"]["Portugues lingua não materna"]);
             Assert.Equal("Sim", turma["1002"]["Ensino articulado"]);
             Assert.Equal("0", turma["1001"]["Nº de retenções"]);
             Assert.Equal("[]", turma["1001"]["Ano de escolaridade das retenções"]);
@@ -53,6 +54,7 @@ namespace Caracterizacao.Tests
             Assert.Equal("1", aluno["Nº de negativas no ano anterior"]);
             Assert.Equal("[\"Matemática\"]", aluno["Disciplinas com negativa (no secundário, CIF negativa) no ano anterior"]);
             Assert.Equal("0", aluno["Nº de retenções"]);
+            Assert.Equal("Sim", aluno["Portugues lingua não materna"]);
         }
 
         [Fact]
@@ -62,16 +64,17 @@ namespace Caracterizacao.Tests
         }
 
         [Theory]
-        [InlineData(TipoDeEnsino.Profissional, 2001, "16", "1")]
-        [InlineData(TipoDeEnsino.Recorrente, 3001, "35", "0")]
-        [InlineData(TipoDeEnsino.Profij, 4001, "16", "0")]
-        public void OtherTeachingTypesLoadTheirClass(TipoDeEnsino tipo, int processo, string idade, string retencoes)
+        [InlineData(TipoDeEnsino.Profissional, 2001, "16", "1", "")]
+        [InlineData(TipoDeEnsino.Recorrente, 3001, "35", "0", "")]
+        [InlineData(TipoDeEnsino.Profij, 4001, "16", "1", "[\"Higiene e segurança\"]")]
+        public void OtherTeachingTypesLoadTheirClass(TipoDeEnsino tipo, int processo, string idade, string retencoes, string negativas)
         {
             var turma = Carrega(tipo, 0, processo);
 
             Assert.Equal(new[] { processo.ToString() }, turma.Keys);
             Assert.Equal(idade, turma[processo.ToString()]["Idade 15 Set"]);
             Assert.Equal(retencoes, turma[processo.ToString()]["Nº de retenções"]);
+            Assert.Equal(negativas, turma[processo.ToString()]["Disciplinas com negativa (no secundário, CIF negativa) no ano anterior"]);
         }
 
         [Fact]

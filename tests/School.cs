@@ -11,7 +11,7 @@ namespace Caracterizacao.Tests
 {
     /// <summary>
     /// The example's school in fresh stand-in databases, with a few more rows: a secondary student
-    /// with graded subjects, a passing basic grade, a school path entry, and an old flat question
+    /// with graded subjects and Portuguese as a non-native language, a passing basic grade, a school path entry, and an old flat question
     /// list for the migrations. Connection strings and the run-once migration flag are shared by
     /// the whole process, so every test runs in this one collection.
     /// </summary>
@@ -31,10 +31,15 @@ namespace Caracterizacao.Tests
             StandInDatabase.Insert(BdItem.Saga, "D_PercursoEscolarAluno", 2, 11, Ano - 1);
             StandInDatabase.Insert(escola, "M_Turma", 4, Ano, 15);
             StandInDatabase.Insert(escola, "M_Turma", 5, Ano - 1, 14);
-            StandInDatabase.Insert(escola, "M_Matricula", 6, 5, 7, 14, 1, null, null, 0, 0, 0, 0, 0);
-            StandInDatabase.Insert(escola, "M_Matricula", 7, 4, 7, 15, 1, null, null, 0, 0, 0, 0, 0);
-            StandInDatabase.Insert(escola, "M_LinhaMatricula", 60, 6, 1, 1);
-            StandInDatabase.Insert(escola, "M_LinhaMatricula", 61, 6, 2, 1);
+            StandInDatabase.Insert(escola, "M_Matricula", 16, 5, 7, 14, 1, null, null, 0, 0, 0, 0, 0);
+            StandInDatabase.Insert(escola, "M_Matricula", 17, 4, 7, 15, 1, null, null, 0, 0, 0, 0, 0);
+            StandInDatabase.Insert(escola, "M_LinhaMatricula", 60, 16, 1, 1);
+            StandInDatabase.Insert(escola, "M_LinhaMatricula", 61, 16, 2, 1);
+            StandInDatabase.Insert(escola, "C_Disciplina", 3, "Português Língua Não Materna");
+            StandInDatabase.Insert(escola, "C_MatrizCurricular", 3, 3, 0);
+            StandInDatabase.Insert(escola, "M_OfertaCurricular", 3, 3);
+            StandInDatabase.Insert(escola, "M_OfertaTurno", 3, 3);
+            StandInDatabase.Insert(escola, "M_LinhaMatricula", 70, 17, 3, 1);
             StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 2, 60, 3, "8", 0);
             StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 3, 61, 3, "9", 0);
             StandInDatabase.Insert(escola, "M_LinhaMatriculaNotasSecundario", 1, 2, 2);

@@ -183,9 +183,9 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
                 }
 
               
-                // Both flags depend only on whether the enrolment id is present in the set
-                // returned by the helper.
-                row["Portugues lingua não materna"] = matriculasPortuguesNaoMaterna.Contains(idMatricula) ? "Sim" : "Não";
+                // PLNM is looked up by student id and 'Ensino articulado' by enrolment id, matching
+                // what each helper returns.
+                row["Portugues lingua não materna"] = matriculasPortuguesNaoMaterna.Contains(idAluno) ? "Sim" : "Não";
                 row["Retenções no ano de escolaridade atual"] = (retNoAnoDeEausalidadeDesteAluno<0) ? 0 : retNoAnoDeEausalidadeDesteAluno;
                 row["Nº de retenções"] = retencoesTotalAno.Try(idAluno, 0);
                 row["Ensino articulado"] = matriculasEnsinoArticulado.Contains(idMatricula) ? "Sim" : "Não";
