@@ -36,12 +36,22 @@ public static class Program
         var config = new ConfigService(Ano);
         var questionario = config.GetQuestionarioOuModelo("0");
         Console.WriteLine($"{Ano}: \"{questionario.Nome}\", {config.GetConfig().Count} questionnaire(s), " +
-            $"{config.GetQuestions(questionario.ID).Count} questions for students, {config.GetUserProperties(questionario.ID).Count} created by users");
+            $"{config.GetQuestions(questionario.ID).Count} questions for students");
+
+        // The school turns on the framing text and adds a question of its own.
         var enquadramento = questionario.Perguntas.First(p => p.IsEnquadramento);
         enquadramento.Ativo = true;
         enquadramento.TextoEnquadramento = "Este questionário ajuda a conhecer a turma.";
+        questionario.Perguntas.Add(new Pergunta
+        {
+            Categoria = "Dados dos Alunos", OrdemDaCategoria = 1, Ordem = 40, Propriadade = "Transporte", Legenda = "Como vens para a escola?",
+            CreatedByUser = true, PodeSerPreenchidoPeloUtilizador = true, Ativo = true, ParaAgregacao = true,
+            TipoResposta = TiposResposta.Opcoes, Opcoes = new List<string> { "A pé", "Autocarro", "Carro" },
+        });
         config.Save(config.GetConfig());
+        config = new ConfigService(Ano);
         Console.WriteLine("Framing text: " + DadosExtraService.GetTextoEnquadramento(Ano, questionario.ID));
+        Console.WriteLine("Created by the school: " + string.Join(", ", config.GetUserProperties(questionario.ID).Select(p => p.Legenda)));
         Console.WriteLine("Years configured: " + string.Join(", ", ConfigService.GetAvailableYears().OrderBy(x => x)));
         Console.WriteLine("Enrolment properties: " + ConfigService.DaPropriadadesDefault().Count);
 
@@ -49,6 +59,7 @@ public static class Program
         Console.WriteLine("1001 may answer: " + DadosExtraService.AlunoPodeResponderQuestionario("1001", Ano));
         var linhas = DadosExtraService.GetExtras("1001", Ano, questionario.ID);
         Responde(linhas, "Horas de descanso", "Entre 8 e 9 horas");
+        Responde(linhas, "Transporte", "Autocarro");
         Responde(linhas, "Problemas de saúde", "[\"Alergia(s)\",\"Dificuldades visuais\"]");
         DadosExtraService.SaveExtrasAndSetSubmetido("1001", Ano, linhas);
         Console.WriteLine($"1001 answered: {DadosExtraService.QuestionarioRespondido("1001", Ano)}, may answer again: " +
@@ -61,7 +72,8 @@ public static class Program
             Console.WriteLine($"  {grupo.Key}: " + string.Join("; ", grupo.Value.Where(l => l.Resposta != "").Select(l => l.Propriadade + " = " + l.Resposta)));
         }
         Console.WriteLine("All lines with intervals: " + DadosExtraService.Get("1001", Ano, questionario.ID).Count);
-        DadosExtraService.SaveExtras("1002", Ano, new List<LinhaDadosExtra> { new LinhaDadosExtra { Propriadade = "Horas de descanso", Resposta = "Mais do que 10 horas" } });
+        DadosExtraService.SaveExtras("1002", Ano, new List<LinhaDadosExtra> { new LinhaDadosExtra { Propriadade = "Horas de descanso", Resposta = "Mais do que 10 horas" },
+            new LinhaDadosExtra { Propriadade = "Transporte", Resposta = "A pé" } });
         DadosExtraService.DeleteExtras("1003", Ano);
         Console.WriteLine("1003 after delete answered: " + DadosExtraService.QuestionarioRespondido("1003", Ano));
 
@@ -90,9 +102,11 @@ public static class Program
             Console.WriteLine("  Age: " + string.Join(", ", c.Conta("Idade 15 Set", new Dictionary<string, string> { ["10"] = "12", ["13"] = "15" }).Select(t => t.Item1 + ": " + t.Item2))
                 + "; mean " + c.ListaValor("Idade 15 Set").DefaultIfEmpty().Average().ToString("0.00"));
             Console.WriteLine("  Sex: " + string.Join(", ", c.Conta("Sexo", new List<string> { "Masculino", "Feminino" }).Select(t => t.Item1 + ": " + t.Item2)));
-            foreach (var holder in c.GetLines().Where(h => h.Categoria == "Dados dos Alunos" || turma.Key == TipoDeEnsino.Regular))
+            var legendas = new[] { "Género", "Nº de retenções", "Como vens para a escola?", "Problemas de saúde", "Parentesco" };
+            foreach (var holder in c.GetLines())
             {
-                foreach (var line in holder.ListaDeLinhas.Where(l => l.Items.Any(i => i.Item2 > 0)).Take(4))
+                Console.WriteLine($"  [{holder.Categoria}] {holder.ListaDeLinhas.Count} lines");
+                foreach (var line in holder.ListaDeLinhas.Where(l => legendas.Contains(l.Legenda) && l.Items.Any(i => i.Item2 > 0)))
                 {
                     Console.WriteLine($"  [{holder.Categoria}] {line.Legenda}: " + string.Join(", ", line.Items.Where(i => i.Item2 > 0).Select(i => i.Item1 + " " + i.Item2)));
                 }

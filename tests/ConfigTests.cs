@@ -36,17 +36,20 @@ namespace Caracterizacao.Tests
         }
 
         [Fact]
-        public void FramingTextIsGivenOnlyOnceItIsActiveAndSaved()
+        public void SavedChangesAreReadBackAndFramingTextNeedsAnActiveQuestion()
         {
             var config = new ConfigService(2032);
             Assert.Equal("", config.GetTextoEnquadramento(Modelo));
+            config.GetConfig()[0].Perguntas.Add(new Pergunta { Propriadade = "Transporte", CreatedByUser = true });
 
             var enquadramento = config.GetConfig()[0].Perguntas.First(p => p.IsEnquadramento);
             enquadramento.Ativo = true;
             enquadramento.TextoEnquadramento = "Bem-vindos";
             config.Save(config.GetConfig());
 
-            Assert.Equal("Bem-vindos", new ConfigService(2032).GetTextoEnquadramento(Modelo));
+            var lido = new ConfigService(2032);
+            Assert.Equal("Bem-vindos", lido.GetTextoEnquadramento(Modelo));
+            Assert.Equal("Transporte", Assert.Single(lido.GetUserProperties(Modelo)).Propriadade);
         }
 
         [Fact]
