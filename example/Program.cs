@@ -11,6 +11,7 @@ using Caracterizacao.Config;
 using Caracterizacao.Helpers;
 using Caracterizacao.ObjectPersister;
 using Caracterizacao.ViewLogic;
+using InovarMais.Core.Extensions.Collections;
 using InovarMais.Core.Shared;
 using Stubs;
 
@@ -97,7 +98,7 @@ public static class Program
                 var aluno = c.GetCaraterizacaoAluno(processo.ToString());
                 Console.WriteLine($"  {processo}: " + string.Join("; ", new[] { "Sexo", "Idade 15 Set", "Nº de retenções", "Ano de escolaridade das retenções",
                     "Nº de negativas no ano anterior", "Disciplinas com negativa (no secundário, CIF negativa) no ano anterior", "LE(I)", "Horas de descanso" }
-                    .Select(p => p + " = " + aluno.Try(p))));
+                    .Select(p => p + " = " + aluno.Try(p, ""))));
             }
             Console.WriteLine("  Age: " + string.Join(", ", c.Conta("Idade 15 Set", new Dictionary<string, string> { ["10"] = "12", ["13"] = "15" }).Select(t => t.Item1 + ": " + t.Item2))
                 + "; mean " + c.ListaValor("Idade 15 Set").DefaultIfEmpty().Average().ToString("0.00"));
@@ -118,8 +119,6 @@ public static class Program
     {
         linhas.First(l => l.Propriadade == propriadade).Resposta = resposta;
     }
-
-    static string Try(this Dictionary<string, string> d, string key) => d.TryGetValue(key, out var v) ? v : "";
 
     /// <summary>Students, guardians and lookups, and one class of each teaching type.</summary>
     public static void Seed()
