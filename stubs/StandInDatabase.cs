@@ -34,13 +34,6 @@ namespace Stubs
                     groups.Add(new KeyValuePair<BdItem[], string>(items, tables));
                 }
             }
-            foreach (BdItem item in Enum.GetValues(typeof(BdItem)))
-            {
-                if (!groups.Any(g => g.Key.Contains(item)))
-                {
-                    groups.Add(new KeyValuePair<BdItem[], string>(new[] { item }, ""));
-                }
-            }
             var result = new Dictionary<BdItem, string>();
             foreach (var group in groups)
             {
