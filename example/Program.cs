@@ -97,7 +97,8 @@ public static class Program
             {
                 var aluno = c.GetCaraterizacaoAluno(processo.ToString());
                 Console.WriteLine($"  {processo}: " + string.Join("; ", new[] { "Sexo", "Idade 15 Set", "Nº de retenções", "Ano de escolaridade das retenções",
-                    "Nº de negativas no ano anterior", "Disciplinas com negativa (no secundário, CIF negativa) no ano anterior", "LE(I)", "Horas de descanso" }
+                    "Nº de negativas no ano anterior", "Disciplinas com negativa (no secundário, CIF negativa) no ano anterior", "LE(I)", "Horas de descanso",
+                    "Sit. Emprego da Mãe", "Sit. Emprego do Encarregado de Educação" }
                     .Select(p => p + " = " + aluno.Try(p, ""))));
             }
             Console.WriteLine("  Age: " + string.Join(", ", c.Conta("Idade 15 Set", new Dictionary<string, string> { ["10"] = "12", ["13"] = "15" }).Select(t => t.Item1 + ": " + t.Item2))
@@ -172,25 +173,42 @@ public static class Program
         StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 1, 40, 3, "2", 0);
         StandInDatabase.Insert(escola, "M_Matricula", 5, 3, 6, 32, 1, 1, "B", 0, 0, 0, 0, 0);
 
-        // Profij: Filipe failed a module last year.
+        // Profij: last year Filipe failed Mathematics but not English, and one of his two modules.
         StandInDatabase.Insert(escola, "M_Turma", 6, Ano - 1, 32);
         StandInDatabase.Insert(escola, "M_Matricula", 8, 6, 6, 32, 1, 1, "B", 0, 0, 0, 0, 0);
-        StandInDatabase.Insert(escola, "M_LinhaMatriculaModulo", 1, 8);
-        StandInDatabase.Insert(escola, "M_LinhaMatriculaNotasModulo", 1, 0);
-        StandInDatabase.Insert(escola, "M_OfertaTurnoModulo", 1);
-        StandInDatabase.Insert(escola, "M_OfertaModular", 1, 1);
-        StandInDatabase.Insert(escola, "C_MatrizModular", 1, 77);
-        StandInDatabase.Insert(lookups, "Cursos_UFCD", 77, "Higiene e segurança");
+        StandInDatabase.Insert(escola, "M_LinhaMatricula", 80, 8, 1, 1);
+        StandInDatabase.Insert(escola, "M_LinhaMatricula", 81, 8, 2, 1);
+        StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 8, 80, 3, "2", 0);
+        StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 9, 81, 3, "4", 1);
+        foreach (var (modulo, positiva, ufcd) in new[] { (1, 0, "Higiene e segurança"), (2, 1, "Comunicação oral") })
+        {
+            StandInDatabase.Insert(escola, "M_LinhaMatriculaModulo", modulo, 8, modulo);
+            StandInDatabase.Insert(escola, "M_LinhaMatriculaNotasModulo", modulo, positiva);
+            StandInDatabase.Insert(escola, "M_OfertaTurnoModulo", modulo, modulo);
+            StandInDatabase.Insert(escola, "M_OfertaModular", modulo, modulo);
+            StandInDatabase.Insert(escola, "C_MatrizModular", modulo, 76 + modulo);
+            StandInDatabase.Insert(lookups, "Cursos_UFCD", 76 + modulo, ufcd);
+        }
 
-        // Vocational: 10º year class; recurrent: 10º year adult class.
+        // Vocational: 10º year class; recurrent: 10º year adult class. Both have an unemployed guardian.
+        StandInDatabase.Insert(lookups, "SituacaoEmprego_MISI", 2, "Desempregado");
         foreach (var bd in new[] { BdItem.Profissional, BdItem.ENSINO_REGULAR })
         {
+            StandInDatabase.Insert(bd == BdItem.Profissional ? bd : central, "D_EncarregadoEducacao", 2, "1970-06-15", 1, 1, 2, 1);
             var aluno = bd == BdItem.Profissional ? 4 : 5;
             StandInDatabase.Insert(bd, "M_Turma", 1, Ano, 14);
             StandInDatabase.Insert(bd, "M_OfertaCurricular", 1, 1, 1);
             StandInDatabase.Insert(bd, "M_OfertaTurno", 1, 1);
-            StandInDatabase.Insert(bd, "M_Matricula", 1, aluno, null, "<S/D>", 0, 1, 1, 1);
-            StandInDatabase.Insert(bd, "M_LinhaMatricula", 1, 1, 1, 1);
+            StandInDatabase.Insert(bd, "M_Matricula", 1, aluno, 2, "<S/D>", 0, 0, 1, 1);
+            StandInDatabase.Insert(bd, "M_LinhaMatricula", 11, 1, 1, 1);
         }
+
+        // Duarte repeated the vocational 10º year last year.
+        var profissional = BdItem.Profissional;
+        StandInDatabase.Insert(profissional, "M_Turma", 2, Ano - 1, 14);
+        StandInDatabase.Insert(profissional, "M_OfertaCurricular", 2, 2, 1);
+        StandInDatabase.Insert(profissional, "M_OfertaTurno", 2, 2);
+        StandInDatabase.Insert(profissional, "M_Matricula", 2, 4, 2, "<S/D>", 0, 1, 1, 1);
+        StandInDatabase.Insert(profissional, "M_LinhaMatricula", 12, 2, 2, 1);
     }
 }

@@ -17,9 +17,10 @@ create table M_LinhaMatriculaNotas (PK_LinhaMatriculaNota integer primary key, F
     FK_Periodo int, Nota varchar(20), Nota3PPositiva int);
 create table M_LinhaMatriculaNotasSecundario (PK_LinhaMatriculaNotasSecundario integer primary key,
     FK_LinhaMatriculaNotas int, FK_Avaliacao int);
-create table M_LinhaMatriculaModulo (PK_LinhaMatriculaModulo integer primary key, FK_Matricula int);
+create table M_LinhaMatriculaModulo (PK_LinhaMatriculaModulo integer primary key, FK_Matricula int,
+    FK_OfertaTurnoModulo int);
 create table M_LinhaMatriculaNotasModulo (FK_LinhaMatriculaModulo int, Nota3PPositiva int);
-create table M_OfertaTurnoModulo (FK_OfertaModular int);
+create table M_OfertaTurnoModulo (PK_OfertaTurnoModulo integer primary key, FK_OfertaModular int);
 create table M_OfertaModular (PK_OfertaModular integer primary key, FK_MatrizModular int);
 create table C_MatrizModular (PK_MatrizModular integer primary key, FK_Modulo int);
 create table Cursos_UFCD (PK_Curso_UFCD integer primary key, UFCD varchar(200));

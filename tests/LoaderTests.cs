@@ -64,17 +64,22 @@ namespace Caracterizacao.Tests
         }
 
         [Theory]
-        [InlineData(TipoDeEnsino.Profissional, 2001, "16", "1", "")]
-        [InlineData(TipoDeEnsino.Recorrente, 3001, "35", "0", "")]
-        [InlineData(TipoDeEnsino.Profij, 4001, "16", "1", "[\"Higiene e segurança\"]")]
-        public void OtherTeachingTypesLoadTheirClass(TipoDeEnsino tipo, int processo, string idade, string retencoes, string negativas)
+        [InlineData(TipoDeEnsino.Profissional, 2001, "16", "1", "[\"10º(Pro)\"]", "", "Desempregado")]
+        [InlineData(TipoDeEnsino.Recorrente, 3001, "35", "0", "", "", "Desempregado")]
+        [InlineData(TipoDeEnsino.Profij, 4001, "16", "1", "[\"PROFIJ N 1\"]", "[\"Matemática\",\"Higiene e segurança\"]", "Empregado")]
+        public void OtherTeachingTypesLoadTheirClass(TipoDeEnsino tipo, int processo, string idade, string retencoes, string anosRetencoes,
+            string negativas, string empregoEncarregado)
         {
             var turma = Carrega(tipo, 0, processo);
 
             Assert.Equal(new[] { processo.ToString() }, turma.Keys);
-            Assert.Equal(idade, turma[processo.ToString()]["Idade 15 Set"]);
-            Assert.Equal(retencoes, turma[processo.ToString()]["Nº de retenções"]);
-            Assert.Equal(negativas, turma[processo.ToString()]["Disciplinas com negativa (no secundário, CIF negativa) no ano anterior"]);
+            var aluno = turma[processo.ToString()];
+            Assert.Equal(idade, aluno["Idade 15 Set"]);
+            Assert.Equal(retencoes, aluno["Nº de retenções"]);
+            Assert.Equal(anosRetencoes, aluno["Ano de escolaridade das retenções"]);
+            Assert.Equal(negativas, aluno["Disciplinas com negativa (no secundário, CIF negativa) no ano anterior"]);
+            Assert.Equal("Empregado", aluno["Sit. Emprego da Mãe"]);
+            Assert.Equal(empregoEncarregado, aluno["Sit. Emprego do Encarregado de Educação"]);
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Caracterizacao.Load
 	FormAcadPai.FormacaoAcademica [Form. Académica do Pai],
 	SitEmpMae.SituacaoEmp [Sit. Emprego da Mãe],
 	FormAcadMae.FormacaoAcademica [Form. Académica da Mãe],
-    SitEmpMae.SituacaoEmp [Sit. Emprego do Encarregado de Educação],
+    SitEmpEE.SituacaoEmp [Sit. Emprego do Encarregado de Educação],
     FormAcadEE.FormacaoAcademica [Form. Académica do Encarregado de Educação] ,
     case when   m.TemComputador = 1 then 'Sim' else 'Não' end  'PC' ,
     case when m.TemInternet = 1 then 'Sim' else 'Não' end  'Internet'

@@ -124,7 +124,7 @@ namespace Caracterizacao.Load
             FROM M_LinhaMatriculaNotas
             JOIN M_LinhaMatricula ON  PK_LinhaMatricula	= FK_LinhaMatricula	
             JOIN M_Matricula ON PK_Matricula	= fk_matricula
-            JOIN M_ofertaTurno ON fk_linhaMatricula = pk_linhaMatricula
+            JOIN M_ofertaTurno ON fk_ofertaTurno = pk_ofertaTurno
             JOIN M_OfertaCurricular ON pk_ofertaCurricular = fk_ofertacurricular
             JOIN C_matrizCurricular ON pk_matrizcurricular = fk_matrizCurricular
             JOIN C_Disciplina ON pk_disciplina = fk_disciplina
@@ -134,7 +134,7 @@ namespace Caracterizacao.Load
             FROM M_LinhaMatriculaNotasModulo
             JOIN M_LinhaMatriculaModulo lm ON  PK_LinhaMatriculaModulo	= FK_LinhaMatriculaModulo
             JOIN M_Matricula ON PK_Matricula	= fk_matricula
-            JOIN M_ofertaTurnoModulo ON fk_linhaMatriculaModulo = pk_linhaMatriculaModulo
+            JOIN M_ofertaTurnoModulo ON fk_ofertaTurnoModulo = pk_ofertaTurnoModulo
             JOIN M_OfertaModular ON pk_ofertaModular = fk_ofertaModular
             JOIN C_matrizModular ON pk_matrizModular = fk_matrizModular
             WHERE Nota3PPositiva <> 1 AND PK_Matricula IN ({0})".FormatWith(idsMatriculas.ToCsv());

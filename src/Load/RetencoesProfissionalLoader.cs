@@ -28,7 +28,7 @@ namespace Caracterizacao.Load
     FK_Ano
 from M_Matricula 
 inner join M_LinhaMatricula 
-on FK_Matricula = PK_LinhaMatricula
+on FK_Matricula = PK_Matricula
 inner join M_OfertaTurno
 on FK_OfertaTurno = PK_OfertaTurno 
 inner join M_OfertaCurricular 
@@ -46,7 +46,7 @@ where FK_Ano =@idAno and FK_Aluno in ({0}) and AlunoRepetente = 1  ";
     FK_Ano
 	from M_Matricula
 inner join M_LinhaMatricula 
-on FK_Matricula = PK_LinhaMatricula
+on FK_Matricula = PK_Matricula
 inner join M_OfertaTurno
 on FK_OfertaTurno = PK_OfertaTurno 
 inner join M_OfertaCurricular 
