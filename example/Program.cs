@@ -13,6 +13,7 @@ using Caracterizacao.ObjectPersister;
 using Caracterizacao.ViewLogic;
 using InovarMais.Core.Extensions.Collections;
 using InovarMais.Core.Shared;
+using ServiceStack.Text;
 using Stubs;
 
 public static class Program
@@ -24,12 +25,13 @@ public static class Program
         var cnn = StandInDatabase.Create(Path.Combine(Path.GetTempPath(), "caracterizacao-example"));
         Seed();
 
-        // A question list stored before questionnaires existed: the migrations order it and wrap it.
-        Persister.SerializeModel(new List<Pergunta>
+        // A question list that an older installation stored before questionnaires existed: the
+        // first ConfigService copies it into the new store, and the migrations order it and wrap it.
+        StandInDatabase.Insert(BdItem.Saga, "_ModelPressistence", "Caraterizacao#" + (Ano - 1), JsonSerializer.SerializeToString(new List<Pergunta>
         {
             new Pergunta { Categoria = "Saúde", Propriadade = "Medicação", Legenda = "Medicação", Ativo = true, Opcoes = new List<string> { "Sim", "Não" } },
             new Pergunta { Categoria = "Saúde", Propriadade = "Alergias", Legenda = "Alergias", Ativo = true, PodeSerPreenchidoPeloUtilizador = true },
-        }, "Caraterizacao#" + (Ano - 1));
+        }));
         var antigo = new ConfigService(Ano - 1).GetQuestionarioOuModelo(null);
         Console.WriteLine($"{Ano - 1}: migrated into \"{antigo.Nome}\" with " +
             string.Join(", ", antigo.Perguntas.Select(p => $"{p.Propriadade ?? "(enquadramento)"} #{p.OrdemDaCategoria}.{p.Ordem}")));

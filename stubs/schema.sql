@@ -44,6 +44,8 @@ create table Parentesco_MISI (ID integer primary key, Parentesco varchar(100));
 create table D_ParentescoMISI (ID integer primary key, Parentesco varchar(100));
 
 -- database: Saga inovarDados SIGRESP Ident Candidaturas | LAB_RELATORIOS CRUD Misi
+-- The store of an older installation, which Persister copies into _NewModelPersistence.
+create table _ModelPressistence (Pk_ModelPressistence varchar(100), Model text);
 
 -- database: Regular INOVAR_ESTADO Secundario
 create table M_Matricula (Pk_Matricula integer primary key, FK_Turma int, FK_Aluno int, Fk_Nivel int,

@@ -27,7 +27,10 @@ namespace Caracterizacao.Tests
         [Fact]
         public void MigrationsOrderAndWrapAnOldFlatQuestionList()
         {
-            var perguntas = new ConfigService(School.AnoMigrado).GetQuestionarioOuModelo("outro").Perguntas;
+            var questionario = new ConfigService(School.AnoMigrado).GetQuestionarioOuModelo("outro");
+            var perguntas = questionario.Perguntas;
+
+            Assert.Equal("Questionário modelo", questionario.Nome);
 
             Assert.Equal(new[] { "Texto introdutório", "Medicação", "Irmãos", "Alergias" }, perguntas.Select(p => p.Propriadade));
             Assert.Equal(new[] { 0, 1, 2, 1 }, perguntas.Select(p => p.OrdemDaCategoria));

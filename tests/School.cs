@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Caracterizacao.Config;
-using Caracterizacao.ObjectPersister;
 using InovarMais.Core.Shared;
+using ServiceStack.Text;
 using Stubs;
 using Xunit;
 
@@ -12,7 +12,7 @@ namespace Caracterizacao.Tests
     /// <summary>
     /// The example's school in fresh stand-in databases, with a few more rows: a secondary student
     /// with graded subjects and Portuguese as a non-native language, a passing basic grade, a school path entry, and an old flat question
-    /// list for the migrations. Connection strings and the run-once migration flag are shared by
+    /// list, kept where an older installation stored it, for the migrations. Connection strings and the run-once migration flag are shared by
     /// the whole process, so every test runs in this one collection.
     /// </summary>
     public class School
@@ -46,12 +46,15 @@ namespace Caracterizacao.Tests
             StandInDatabase.Insert(escola, "M_LinhaMatriculaNotasSecundario", 2, 3, 1);
             StandInDatabase.Insert(escola, "M_LinhaMatricula", 41, 4, 2, 1);
             StandInDatabase.Insert(escola, "M_LinhaMatriculaNotas", 4, 41, 3, "3", 0);
-            Persister.SerializeModel(new List<Pergunta>
+            StandInDatabase.Insert(BdItem.Saga, "_ModelPressistence", "Caraterizacao#" + AnoMigrado, JsonSerializer.SerializeToString(new List<Pergunta>
             {
                 new Pergunta { Categoria = "Saúde", Propriadade = "Medicação", Ativo = true },
                 new Pergunta { Categoria = "Família", Propriadade = "Irmãos", Ativo = true },
                 new Pergunta { Categoria = "Saúde", Propriadade = "Alergias", Ordem = 2, Ativo = true },
-            }, "Caraterizacao#" + AnoMigrado);
+            }));
+
+            // The first library call, as in a new installation, on a store that has no table yet.
+            new ConfigService(AnoMigrado);
         }
     }
 

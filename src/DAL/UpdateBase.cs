@@ -3,6 +3,7 @@
  * first. RunMigrations finds subclasses of UpdateBase by reflection and creates each one. It keeps
  * those numbered above the last recorded version, then calls Run on each and records its version.
  */
+using Caracterizacao.ObjectPersister;
 using InovarMais.Core;
 using InovarMais.Core.Extensions.Data;
 using InovarMais.Core.Interfaces.BdItemAndDbObject;
@@ -21,7 +22,10 @@ namespace Caracterizacao.DAL
 
         internal static void RunMigrations()
         {
-            
+            // The steps read the data store with SQL, so it is created, with the older table's
+            // rows copied in, before they run.
+            Persister.CreateDataStore();
+
             var last = VersionRegistry.GetLastVersion();
 
             if (last == null)

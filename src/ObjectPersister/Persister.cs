@@ -28,7 +28,7 @@ namespace Caracterizacao.ObjectPersister
         /// The static flag limits this to the first call in each process. The copy runs only while
         /// the new table has no rows, and copied rows get the current time as both dates.
         /// </summary>
-        private static void CreateDataStore()
+        internal static void CreateDataStore()
         {
             if (DataStoreCreated)
             {
