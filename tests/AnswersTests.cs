@@ -58,12 +58,12 @@ namespace Caracterizacao.Tests
         }
 
         [Fact]
-        public void DeletedAnswersLeaveAnEmptyAnsweredRecord()
+        public void DeletedAnswersLeaveAnEmptyUnansweredRecord()
         {
             DadosExtraService.SaveExtras("9003", Ano, Linhas("Saúde", "Sim"));
             DadosExtraService.DeleteExtras("9003", Ano);
 
-            Assert.True(DadosExtraService.QuestionarioRespondido("9003", Ano));
+            Assert.False(DadosExtraService.QuestionarioRespondido("9003", Ano));
             Assert.All(DadosExtraService.GetExtras("9003", Ano, Modelo), l => Assert.Equal("", l.Resposta));
         }
     }

@@ -36,6 +36,9 @@ namespace Caracterizacao.Tests
             Assert.Equal(new[] { 0, 1, 2, 1 }, perguntas.Select(p => p.OrdemDaCategoria));
             Assert.Equal(new[] { 0, 3, 1, 2 }, perguntas.Select(p => p.Ordem));
             Assert.True(perguntas[1].PodeSerPreenchidoPeloUtilizador);
+
+            var ordenada = new ConfigService(School.AnoMigrado + 1).GetQuestionarioOuModelo("outro").Perguntas;
+            Assert.True(ordenada.Single(p => p.Propriadade == "Medicação").PodeSerPreenchidoPeloUtilizador);
         }
 
         [Fact]

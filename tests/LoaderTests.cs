@@ -63,6 +63,16 @@ namespace Caracterizacao.Tests
             Assert.Empty(Carrega(TipoDeEnsino.Regular, 0));
         }
 
+        [Fact]
+        public void VocationalStudentsOfDifferentYearsCountTheirOwnYearsRetentions()
+        {
+            var turma = Carrega(TipoDeEnsino.Profissional, 0, 2001, 2002);
+
+            Assert.Equal("1", turma["2001"]["Retenções no ano de escolaridade atual"]);
+            Assert.Equal("1", turma["2002"]["Retenções no ano de escolaridade atual"]);
+            Assert.Equal("[\"12º(Pro)\"]", turma["2002"]["Ano de escolaridade das retenções"]);
+        }
+
         [Theory]
         [InlineData(TipoDeEnsino.Profissional, 2001, "16", "1", "[\"10º(Pro)\"]", "", "Desempregado")]
         [InlineData(TipoDeEnsino.Recorrente, 3001, "35", "0", "", "", "Desempregado")]

@@ -1,8 +1,8 @@
 /*
  * For each school key, loads its question list, or the default list when none is stored. It gives
  * categories an order when none has one, numbers unordered questions within their category, and
- * makes the medication question user-fillable. The list is written back only when an ordering
- * change was made.
+ * makes the medication question user-fillable. The list is written back only when one of these
+ * changes was made.
  */
 using Caracterizacao.Config;
 using Caracterizacao.Helpers;
@@ -108,10 +108,10 @@ namespace Caracterizacao.DAL
                 if (medicacao != null)
                 {
                     medicacao.PodeSerPreenchidoPeloUtilizador = true;
+                    save = true;
                 }
 
 
-                // save is set only by the two ordering steps above.
                 if (save)
                 {
                     Save(gestorQuestionarios, key);

@@ -4,7 +4,7 @@
  * compress repeated year names into counts, look up student names by process number, compute an
  * age from a birth date, and test strings for numeric or bracketed content. The methods stand
  * alone, except that IsNumericAndGreaterThanZero reuses IsNumeric. The two database queries build
- * their IN lists by putting the ids into the SQL text.
+ * their IN lists by putting the ids into the SQL text, and are skipped for an empty id list.
  */
 using InovarMais.Core;
 using InovarMais.Core.Extensions;
@@ -54,6 +54,10 @@ namespace Caracterizacao.Helpers
         public static List<string> GetAnosString(IEnumerable<int> idsAnos)
         {
             var result = new List<string>();
+            if (idsAnos.Count() == 0)
+            {
+                return result;
+            }
             var anosEscolaresString =
                 SQL.Q(Software.Saga, 
                         @"select PK_NomeAnoEscolar, Designacao 
@@ -242,6 +246,10 @@ namespace Caracterizacao.Helpers
         public static Dictionary<int, string> GetAlunos(List<int> l)
         {
             var result = new Dictionary<int, string>();
+            if (l.Count == 0)
+            {
+                return result;
+            }
 
             var sql = ("SELECT NOME, NumeroProcesso FROM I_IdentAluno where NumeroProcesso in({0})").FormatWith(string.Join(",", l));
 

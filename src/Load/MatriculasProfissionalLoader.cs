@@ -113,11 +113,16 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
                 SQL.Parameter("anoLetivo", anoLetivo), lista.ToArray());
 
             var iDsAluno = rTable.Distinct("LOAD_HELPER_IDAluno");
-            // A single year ID, the first distinct LOAD_HELPER_IDAno, is used for every student.
-            // With no rows, FirstOrDefault gives 0.
-            var iAno = rTable.Distinct("LOAD_HELPER_IDAno").FirstOrDefault();
 
-            var lHashHistoricoAno = RetencoesProfissionalLoader.HashHistoricoAno(iDsAluno, iAno);
+            // Each distinct LOAD_HELPER_IDAno is read, and each row below counts only its own year.
+            var lHashHistoricoAno = new Dictionary<int, List<int>>();
+            foreach (var iAno in rTable.Distinct("LOAD_HELPER_IDAno"))
+            {
+                foreach (var historico in RetencoesProfissionalLoader.HashHistoricoAno(iDsAluno, iAno))
+                {
+                    lHashHistoricoAno[historico.Key] = lHashHistoricoAno.Try(historico.Key, new List<int>()).Concat(historico.Value).ToList();
+                }
+            }
             // Here the global history is a list of strings per student, not a count. The loop
             // below appends each student's regular-course retention years, so the count and the
             // JSON cover both sources.
@@ -149,7 +154,7 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
                 // current year.
                 item["Nº de retenções"] = lHashHistoricoGlobal.Try(idAluno, new List<string>()).Count;
                 item["Ano de escolaridade das retenções"] = JsonSerializer.SerializeToString(lHashHistoricoGlobal.Try(idAluno, new List<string>()));
-                item["Retenções no ano de escolaridade atual"] = lHashHistoricoAnoAluno.Count();
+                item["Retenções no ano de escolaridade atual"] = lHashHistoricoAnoAluno.Count(ano => ano == item.Try("LOAD_HELPER_IDAno", 0));
 
             }
 

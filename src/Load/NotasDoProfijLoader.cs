@@ -3,7 +3,8 @@
  * student, the final scores below 3 that ExamesService returns for each enrolment.
  * DaDisciplinasComNegativasBasico collects the names of curricular subjects and modules whose
  * Nota3PPositiva flag is not 1, turning module ids into UFCD text through HashModulosUFCD. Both
- * methods first turn student ids into that year's enrolments with the same query.
+ * methods first turn student ids into that year's enrolments with the same query. An empty id set
+ * goes into an IN list as a lone 0, which matches no row.
  */
 using System.Collections.Generic;
 using InovarMais.Core;
@@ -76,7 +77,7 @@ namespace Caracterizacao.Load
             //obter id matriculas e id alunos
             string queryMatriculas = @"select pk_matricula , fk_aluno  from m_matricula 
             join m_turma  on fk_turma = pk_turma
-            where fk_aluno in ({0}) and anoLectivo = @anoLetivo".FormatWith(idsAlunos.ToCsv());
+            where fk_aluno in ({0}) and anoLectivo = @anoLetivo".FormatWith(idsAlunos.DefaultIfEmpty().ToCsv());
 
 
             using (DataTable matriculas = SQL.Q(BdItem.INOVAR_ESTADO, queryMatriculas,SQL.Parameter("anoLetivo", anoLetivo)))
@@ -91,7 +92,7 @@ namespace Caracterizacao.Load
                     // Non-numeric grades are ignored. For example, final scores "2", "3", "1" and
                     // "NA" give a count of 2.
                     negativasDoAplJa[idAluno] = s.GetFinalScore(idMatricula)
-                        .Where(x => x.NotaFinal.IsNumeric() && int.Parse(x.NotaFinal) < 3).Count();
+                        .Where(x => x.NotaFinal.IsNumeric() && double.Parse(x.NotaFinal) < 3).Count();
                
 
                 }
@@ -113,7 +114,7 @@ namespace Caracterizacao.Load
             //obter id matriculas e id alunos
             string queryMatriculas = @"select pk_matricula , fk_aluno  from m_matricula 
             join m_turma  on fk_turma = pk_turma
-            where fk_aluno in ({0}) and anoLectivo = @anoLetivo".FormatWith(idsAlunos.ToCsv());
+            where fk_aluno in ({0}) and anoLectivo = @anoLetivo".FormatWith(idsAlunos.DefaultIfEmpty().ToCsv());
 
 
             // Distinct enrolment ids feed the IN clauses of both grade queries below.
@@ -128,7 +129,7 @@ namespace Caracterizacao.Load
             JOIN M_OfertaCurricular ON pk_ofertaCurricular = fk_ofertacurricular
             JOIN C_matrizCurricular ON pk_matrizcurricular = fk_matrizCurricular
             JOIN C_Disciplina ON pk_disciplina = fk_disciplina
-            WHERE Nota3PPositiva <> 1 AND PK_Matricula IN ({0})".FormatWith(idsMatriculas.ToCsv());
+            WHERE Nota3PPositiva <> 1 AND PK_Matricula IN ({0})".FormatWith(idsMatriculas.DefaultIfEmpty().ToCsv());
 
             var queryDisciplinasModulares = @"SELECT distinct  fk_modulo , fk_aluno
             FROM M_LinhaMatriculaNotasModulo
@@ -137,7 +138,7 @@ namespace Caracterizacao.Load
             JOIN M_ofertaTurnoModulo ON fk_ofertaTurnoModulo = pk_ofertaTurnoModulo
             JOIN M_OfertaModular ON pk_ofertaModular = fk_ofertaModular
             JOIN C_matrizModular ON pk_matrizModular = fk_matrizModular
-            WHERE Nota3PPositiva <> 1 AND PK_Matricula IN ({0})".FormatWith(idsMatriculas.ToCsv());
+            WHERE Nota3PPositiva <> 1 AND PK_Matricula IN ({0})".FormatWith(idsMatriculas.DefaultIfEmpty().ToCsv());
 
 
             // Disciplinas.
@@ -187,7 +188,7 @@ namespace Caracterizacao.Load
         /// </summary>
         private static int DaAnoAlunos(IEnumerable<int> idsAlunos,int anoLetivo)
         {
-            return SQL.Q(BdItem.INOVAR_ESTADO, QUERY_ANO_MATRICULAS.FormatWith(idsAlunos.ToCsv()),SQL.Parameter("anoLetivo",anoLetivo)).FirstCell<int>(0);
+            return SQL.Q(BdItem.INOVAR_ESTADO, QUERY_ANO_MATRICULAS.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()),SQL.Parameter("anoLetivo",anoLetivo)).FirstCell<int>(0);
         }
     }
 }

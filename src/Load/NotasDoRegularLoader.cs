@@ -4,8 +4,8 @@
  * highest year among the students' enrolments that year and chooses the secondary path when it is
  * 14, 15 or 16. The secondary path reads grade lines directly with SQL. The basic path loads each
  * enrolment's final scores through ExamesService and treats numeric grades below 3 as negatives.
- * Student ids go into each query's IN list as text, the school year goes in as a parameter, and
- * results are keyed by student id.
+ * Student ids go into each query's IN list as text, an empty set as a lone 0 that matches no row,
+ * the school year goes in as a parameter, and results are keyed by student id.
  */
 using System;
 using System.Collections.Generic;
@@ -74,7 +74,7 @@ group by fk_aluno";
             const string q = QUERY_NEGATIVAS_SECUNDARIO;
             // Students with no matching grade lines get no key here, so callers must handle a
             // missing id rather than expect a 0.
-            using (var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
+            using (var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
             {
                 foreach (DataRow r in dt.Rows)
                 {
@@ -110,7 +110,7 @@ group by fk_aluno";
                     where fk_aluno in ({0}) and AnoLectivo = @anoLetivo and FK_Avaliacao IN (2, 4, 5)";
 
             using (
-                var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
+                var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
             {
                 foreach (DataRow r in dt.Rows)
                 {
@@ -134,18 +134,18 @@ group by fk_aluno";
 join m_turma  on fk_turma = pk_turma
 where fk_aluno in ({0}) and anoLectivo = @anoLetivo";
             using (
-                var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
+                var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
             {
                 foreach (DataRow r in dt.Rows)
                 {
                     var idAluno = DataRows.Try(r, "fk_aluno", 0);
                     var matricula = DataRows.Try(r, "pk_matricula", 0);
-                    // The && short-circuits, so int.Parse runs only on values that passed
+                    // The && short-circuits, so double.Parse runs only on values that passed
                     // Utils.IsNumeric; for example, final grades "2", "3" and "4" give a count of
                     // 1.
                     result[idAluno] =
                         service.GetFinalScore(matricula)
-                            .Where(x => Utils.IsNumeric(x.NotaFinal) && int.Parse(x.NotaFinal) < 3)
+                            .Where(x => Utils.IsNumeric(x.NotaFinal) && double.Parse(x.NotaFinal) < 3)
                             .Count();
                 }
             }
@@ -192,7 +192,7 @@ where fk_aluno in ({0}) and anoLectivo = @anoLetivo";
 join m_turma  on fk_turma = pk_turma
 where fk_aluno in ({0}) and anoLectivo = @anoLetivo";
             using (
-                var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
+                var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
             {
                 foreach (DataRow r in dt.Rows)
                 {
@@ -219,7 +219,7 @@ where fk_aluno in ({0}) and anoLectivo = @anoLetivo";
 
         private static int DaAnoAlunos(IEnumerable<int> idsAlunos, int anoLetivo)
         {
-            using (var dt = SQL.Q(BdItem.Regular, QUERY_ANO_MATRICULAS.FormatWith(idsAlunos.ToCsv()),
+            using (var dt = SQL.Q(BdItem.Regular, QUERY_ANO_MATRICULAS.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()),
                 SQL.Parameter("anoLetivo", anoLetivo)))
             {
                 // Reads the first cell of the single-row max() result, passing 0 as the fallback

@@ -97,9 +97,7 @@ order by FK_Aluno";
                 return result;
             }
             var anosAluno = GetAnosProfissional();
-            // Any filtered year id without a label in anosAluno adds an empty string to the
-            // student's list.
-            var anosFiltro = new[] { 13, 14, 15 };
+            var anosFiltro = new[] { 14, 15, 16 };
 
             var q = FETCH_HISTORICO_GLOBAL.FormatWith(string.Join(",", anosFiltro), string.Join(",", lIDsAlunos));
             // No parameters are needed because both lists are already written into the query text.

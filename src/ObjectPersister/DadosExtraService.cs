@@ -29,13 +29,14 @@ namespace Caracterizacao.ObjectPersister
         }
 
         /// <summary>
-        /// True when a record is stored under the key and deserializes to a non-null list.
-        /// DeleteExtras writes an empty list rather than removing the row.
+        /// True when a record is stored under the key and deserializes to a non-empty list.
+        /// DeleteExtras writes an empty list rather than removing the row, which counts as not
+        /// answered.
         /// </summary>
         public static bool QuestionarioRespondido(string numeroProcesso, int anoLetivo)
         {
             var key = BuildKey(numeroProcesso, anoLetivo);
-            return Persister.DeSerializeModel<List<LinhaDadosExtra>>(key) != null;
+            return Persister.DeSerializeModel<List<LinhaDadosExtra>>(key)?.Count > 0;
         }
 
 
