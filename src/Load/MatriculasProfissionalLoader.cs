@@ -114,15 +114,9 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
 
             var iDsAluno = rTable.Distinct("LOAD_HELPER_IDAluno");
 
-            // Each distinct LOAD_HELPER_IDAno is read, and each row below counts only its own year.
-            var lHashHistoricoAno = new Dictionary<int, List<int>>();
-            foreach (var iAno in rTable.Distinct("LOAD_HELPER_IDAno"))
-            {
-                foreach (var historico in RetencoesProfissionalLoader.HashHistoricoAno(iDsAluno, iAno))
-                {
-                    lHashHistoricoAno[historico.Key] = lHashHistoricoAno.Try(historico.Key, new List<int>()).Concat(historico.Value).ToList();
-                }
-            }
+            // One history per distinct LOAD_HELPER_IDAno; each row below reads its own year's.
+            var lHashHistoricoAno = rTable.Distinct("LOAD_HELPER_IDAno")
+                .ToDictionary(iAno => iAno, iAno => RetencoesProfissionalLoader.HashHistoricoAno(iDsAluno, iAno));
             // Here the global history is a list of strings per student, not a count. The loop
             // below appends each student's regular-course retention years, so the count and the
             // JSON cover both sources.
@@ -147,14 +141,14 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
             foreach (DataRow item in rTable.Rows)
             {
                 var idAluno = item.Try("LOAD_HELPER_IDAluno", 0);
-                var lHashHistoricoAnoAluno = lHashHistoricoAno.Try(idAluno, new List<int>());
+                var lHashHistoricoAnoAluno = lHashHistoricoAno[item.Try("LOAD_HELPER_IDAno", 0)].Try(idAluno, new List<int>());
 
                 // The count is the length of the merged list: two vocational entries and one
                 // regular year give 3. Unlike the other loader, nothing is subtracted for the
                 // current year.
                 item["Nº de retenções"] = lHashHistoricoGlobal.Try(idAluno, new List<string>()).Count;
                 item["Ano de escolaridade das retenções"] = JsonSerializer.SerializeToString(lHashHistoricoGlobal.Try(idAluno, new List<string>()));
-                item["Retenções no ano de escolaridade atual"] = lHashHistoricoAnoAluno.Count(ano => ano == item.Try("LOAD_HELPER_IDAno", 0));
+                item["Retenções no ano de escolaridade atual"] = lHashHistoricoAnoAluno.Count();
 
             }
 
