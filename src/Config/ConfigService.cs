@@ -19,7 +19,7 @@ namespace Caracterizacao.Config
 {
 	public class ConfigService
 	{
-		private const string KEY_PERFIX = "Caraterizacao";
+		private const string KEY_PREFIX = "Caraterizacao";
 		private const string DELIMITER = "#";
 		/// <summary>
 		/// Static, so only the first instance built runs the migrations, whatever its year.
@@ -33,7 +33,7 @@ namespace Caracterizacao.Config
 			// The prefix and delimiter are stripped from each key, so a key built by BuildKey
 			// gives back its year number. Keys whose remainder isn't an integer are skipped, and
 			// the concurrent bag returns years in no set order.
-			var pattern = $"{KEY_PERFIX}#";
+			var pattern = $"{KEY_PREFIX}#";
 			var keys = Persister.GetKeysLike(pattern).ToList();
 			if (keys == null || !keys.Any())
 				return new List<int>();
@@ -50,15 +50,15 @@ namespace Caracterizacao.Config
 		public ConfigService(int anoLectivo)
 		{
 			this.anoLetivo = anoLectivo;
-			this.Refesh();
+			this.Refresh();
 		}
 
 		private string BuildKey()
 		{
-			return $"{KEY_PERFIX}{DELIMITER}{this.anoLetivo.ToString()}";
+			return $"{KEY_PREFIX}{DELIMITER}{this.anoLetivo.ToString()}";
 		}
 
-		private void Refesh()
+		private void Refresh()
         {
 			if (!JAVERIFIQUEIAVERSAO)
             {
@@ -199,7 +199,7 @@ namespace Caracterizacao.Config
         /// </summary>
         public void Save(List<Questionario> q) => Persister.SerializeModel(q, BuildKey());
 
-        public static List<string> DaPropriadadesDefault() => MatriculasRegularLoader.GetConfigBasePropieties();
+        public static List<string> DaPropriadadesDefault() => MatriculasRegularLoader.GetConfigBaseProperties();
 
         /// <summary>
         /// These lookups need an exact ID: for an unknown ID FirstOrDefault yields null, and

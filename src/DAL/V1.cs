@@ -21,7 +21,7 @@ namespace Caracterizacao.DAL
     /// </summary>
     internal class V1 : UpdateBase
     {
-        private const string KEY_PERFIX = "Caraterizacao";
+        private const string KEY_PREFIX = "Caraterizacao";
 
         private const string DELIMITER = "#";
 
@@ -40,7 +40,7 @@ namespace Caracterizacao.DAL
         {
             List<int> IDsDasInstituicoes = new List<int>();
 
-            foreach (string key in InovarMais.Core.SQL.Q(BdItem.inovarDados, $"Select  {PkField} from {DataStoreName} where {PkField} like '{KEY_PERFIX}%'", SQL.EmptyParam).Distinct<string>(PkField))
+            foreach (string key in InovarMais.Core.SQL.Q(BdItem.inovarDados, $"Select  {PkField} from {DataStoreName} where {PkField} like '{KEY_PREFIX}%'", SQL.EmptyParam).Distinct<string>(PkField))
             {
 
                 // The ID is the text after the last '#': "Caraterizacao#42" gives "42", while a
@@ -54,7 +54,7 @@ namespace Caracterizacao.DAL
 
             foreach (int ID in IDsDasInstituicoes)
             {
-                string key = $"{KEY_PERFIX}{DELIMITER}{ID}";
+                string key = $"{KEY_PREFIX}{DELIMITER}{ID}";
                 List<Pergunta> gestorQuestionarios = Persister.DeSerializeModel<List<Pergunta>>(key);
 
                 if(gestorQuestionarios == null)

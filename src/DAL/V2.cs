@@ -20,7 +20,7 @@ namespace Caracterizacao.DAL
     /// </summary>
     internal class V2 : UpdateBase
     {
-        private const string KEY_PERFIX = "Caraterizacao";
+        private const string KEY_PREFIX = "Caraterizacao";
 
         private const string DELIMITER = "#";
 
@@ -38,7 +38,7 @@ namespace Caracterizacao.DAL
         {
             List<int> IDsDasInstituicoes = new List<int>();
             
-            foreach (string key in InovarMais.Core.SQL.Q(BdItem.inovarDados, $"Select  Pk_NewModelPersistence from _NewModelPersistence where Pk_NewModelPersistence like '{KEY_PERFIX}%'", SQL.EmptyParam).Distinct<string>("Pk_NewModelPersistence"))
+            foreach (string key in InovarMais.Core.SQL.Q(BdItem.inovarDados, $"Select  Pk_NewModelPersistence from _NewModelPersistence where Pk_NewModelPersistence like '{KEY_PREFIX}%'", SQL.EmptyParam).Distinct<string>("Pk_NewModelPersistence"))
             {
                 
                 string ID = key.Split(DELIMITER.ToCharArray()).Last();
@@ -50,7 +50,7 @@ namespace Caracterizacao.DAL
 
             foreach (int ID in IDsDasInstituicoes)
             {
-                string key = $"{KEY_PERFIX}{DELIMITER}{ID}";
+                string key = $"{KEY_PREFIX}{DELIMITER}{ID}";
 
                 List<Questionario> gestorQuestionarios = Persister.DeSerializeModel<List<Questionario>>(key);
 

@@ -73,7 +73,7 @@ namespace Caracterizacao.Load
                 // A missing process column yields "", which is still passed to GetExtras and
                 // stored on the result.
                 lResposta.Add(new CaraterizacaoAluno(IdentificacaoToDictionary(dr, lColumns), 
-                 ExtrasToDictonary(DadosExtraService.GetExtras(dr.Try("LOAD_HELPER_Processo", ""), anoLetivo, 
+                 ExtrasToDictionary(DadosExtraService.GetExtras(dr.Try("LOAD_HELPER_Processo", ""), anoLetivo, 
                             idQuestionario)), dr.Try("LOAD_HELPER_Processo", "")));
             }
             return lResposta;
@@ -92,7 +92,7 @@ namespace Caracterizacao.Load
             return result;
         }
 
-        private Dictionary<string, string> ExtrasToDictonary(List<LinhaDadosExtra> l)
+        private Dictionary<string, string> ExtrasToDictionary(List<LinhaDadosExtra> l)
         {
             // Passar a lista de extras para um hash
             var result = new Dictionary<string, string>();

@@ -4,7 +4,7 @@
  * enrolment, with profile columns and placeholder columns. The enrolment and student IDs from that
  * result then drive lookups in DisciplinasMatriculaLoader, RetencoesRegularLoader and
  * NotasDoProfijLoader. Their results are written into the placeholders row by row.
- * GetConfigBasePropieties runs the same query only to learn its columns.
+ * GetConfigBaseProperties runs the same query only to learn its columns.
  */
 namespace Caracterizacao.Load
 {
@@ -97,7 +97,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2})";
 
             var lAlunosPLNM = DisciplinasMatriculaLoader.FetchAlunoPortuguesLinguaNaoMaterna(iDsMatricula);
             var lEnsinoArticulado = DisciplinasMatriculaLoader.FetchEnsinoArticulado(iDsMatricula);
-            var lHashPropiedadesGOP = DisciplinasMatriculaLoader.HashGruposOpcaoDisciplinar(iDsMatricula);
+            var lHashPropriedadesGOP = DisciplinasMatriculaLoader.HashGruposOpcaoDisciplinar(iDsMatricula);
 
             // The year history is compared below with each row's level ID. The global history
             // gives a retention count, and HashAnosHistoricoGlobal gives the list written as 'Ano
@@ -126,7 +126,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2})";
                 // Each option-group discipline fills every LE slot whose Vars set holds its group
                 // ID. When two disciplines match the same slot, the later one overwrites the
                 // earlier.
-                foreach (var item2 in lHashPropiedadesGOP.Try(lIDMatricula, new List<System.Tuple<string, int>>()))
+                foreach (var item2 in lHashPropriedadesGOP.Try(lIDMatricula, new List<System.Tuple<string, int>>()))
                 {
                     if (Vars.LEI.Contains(item2.Item2))
                     {
@@ -171,7 +171,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2})";
         /// Runs FETCH_ALUNOS with process 1 and year 0 to read the column schema, removes the
         /// helper columns and returns the remaining names in query order.
         /// </summary>
-        public static List<string> GetConfigBasePropieties()
+        public static List<string> GetConfigBaseProperties()
         {
             var rTable = SQL.Q(BdItem.CRUD, FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.Secundario), SQL.GetBdName(BdItem.Candidaturas), 1),
                 SQL.Parameter("anoLetivo", 0));

@@ -98,18 +98,18 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
             {
                 processos = new List<int>() { 0 }.Select(x => x);
             }
-            var sqlStatment = FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.Candidaturas), processos.ToCsv(), SQL.GetBdName(BdItem.CRUD));
+            var sqlStatement = FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.Candidaturas), processos.ToCsv(), SQL.GetBdName(BdItem.CRUD));
 
             var lista = new List<SqlParameter>();
             // The filter is appended after the IN list, so it joins the existing WHERE with AND.
             // The class ID is passed as a parameter.
             if (idTurma > 0)
             {
-                sqlStatment += " and T.pk_turma = @idTurma";
+                sqlStatement += " and T.pk_turma = @idTurma";
                 lista.Add(SQL.Parameter("idTurma", idTurma));
             }
 
-            var rTable = SQL.Q(BdItem.Profissional, sqlStatment,
+            var rTable = SQL.Q(BdItem.Profissional, sqlStatement,
                 SQL.Parameter("anoLetivo", anoLetivo), lista.ToArray());
 
             var iDsAluno = rTable.Distinct("LOAD_HELPER_IDAluno");
@@ -159,7 +159,7 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
         /// Runs the same schema probe as MatriculasProfijLoader, this time against the Profissional
         /// database with this query's placeholder order.
         /// </summary>
-        public static List<string> GetConfigBasePropieties()
+        public static List<string> GetConfigBaseProperties()
         {
             var rTable = SQL.Q(BdItem.Profissional, FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.Candidaturas), 1, SQL.GetBdName(BdItem.CRUD)),
             SQL.Parameter("anoLetivo", 0));

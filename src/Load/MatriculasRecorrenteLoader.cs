@@ -3,7 +3,7 @@
  * numbers. The profile columns come straight from SQL, while the retention, failing-grade,
  * foreign-language and similar columns stay at their SQL defaults of 0 or empty text. Fetch fills
  * the FETCH_ALUNOS template with two database names and the process numbers, and can narrow the
- * result to one class. GetConfigBasePropieties runs the same template only to read its column
+ * result to one class. GetConfigBaseProperties runs the same template only to read its column
  * layout, dropping the internal LOAD_HELPER_ columns.
  */
 using InovarMais.Core;
@@ -142,7 +142,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and LM.FK_SituacaoM
         /// The template is run with year 0 and process number 1 only to obtain the column names
         /// that a report can show.
         /// </summary>
-        public static List<string> GetConfigBasePropieties()
+        public static List<string> GetConfigBaseProperties()
         {
             var dados = SQL.Q(BdItem.LAB_RELATORIOS, FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.ENSINO_REGULAR),
                 SQL.GetBdName(BdItem.SIGRESP), 1), SQL.Parameter("anoLetivo", 0));

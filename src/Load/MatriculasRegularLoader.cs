@@ -122,7 +122,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
             var matriculasPortuguesNaoMaterna =
                 DisciplinasMatriculaLoader.FetchAlunoPortuguesLinguaNaoMaterna(ids_matriculas);
             var matriculasEnsinoArticulado =  DisciplinasMatriculaLoader.FetchEnsinoArticulado(ids_matriculas);
-            var matriculasGruposOpcaoDiscilplinar =
+            var matriculasGruposOpcaoDisciplinar =
                 DisciplinasMatriculaLoader.HashGruposOpcaoDisciplinar(ids_matriculas);
 
             var retencoesPorAno = RetencoesRegularLoader.HashHistoricoAno(ids_alunos,anoLetivo);
@@ -154,7 +154,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
                 // decides which language column gets the name, and a later tuple overwrites an
                 // earlier one for the same column. An enrolment with no option groups leaves the
                 // three columns as empty strings.
-                foreach (var disc in matriculasGruposOpcaoDiscilplinar.Try(idMatricula, new List<Tuple<string,int>>()))
+                foreach (var disc in matriculasGruposOpcaoDisciplinar.Try(idMatricula, new List<Tuple<string,int>>()))
                 {
                     if (Vars.LEI.Contains(disc.Item2))
                     {
@@ -171,14 +171,14 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
                 }
 
                  //calcular retençoes deste ano de matricula 
-                int retNoAnoDeEausalidadeDesteAluno = 0;
+                int retNoAnoDeEscolaridadeDesteAluno = 0;
                 // The count is how often the current level appears in the student's year history,
                 // minus one, so a level seen once counts as no retention. For example, levels [5,
                 // 6, 6, 7] with current level 6 give 2 - 1 = 1. A level that is absent gives -1,
                 // which is clamped to 0 when written.
                 if (retencoesPorAno.ContainsKey(idAluno))
                 {
-                    retNoAnoDeEausalidadeDesteAluno =
+                    retNoAnoDeEscolaridadeDesteAluno =
                         retencoesPorAno[idAluno].Where(ano => ano == anoAluno).Count()-1;
                 }
 
@@ -186,7 +186,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
                 // PLNM is looked up by student id and 'Ensino articulado' by enrolment id, matching
                 // what each helper returns.
                 row["Portugues lingua não materna"] = matriculasPortuguesNaoMaterna.Contains(idAluno) ? "Sim" : "Não";
-                row["Retenções no ano de escolaridade atual"] = (retNoAnoDeEausalidadeDesteAluno<0) ? 0 : retNoAnoDeEausalidadeDesteAluno;
+                row["Retenções no ano de escolaridade atual"] = (retNoAnoDeEscolaridadeDesteAluno<0) ? 0 : retNoAnoDeEscolaridadeDesteAluno;
                 row["Nº de retenções"] = retencoesTotalAno.Try(idAluno, 0);
                 row["Ensino articulado"] = matriculasEnsinoArticulado.Contains(idMatricula) ? "Sim" : "Não";
                 row["Nº de negativas no ano anterior"] = negativasAnoAnterior.Try(idAluno, 0);
@@ -203,7 +203,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
         /// Runs the template with year 0 and process number 1 to read only its columns, then drops
         /// the LOAD_HELPER_ ids.
         /// </summary>
-        public static List<string> GetConfigBasePropieties()
+        public static List<string> GetConfigBaseProperties()
         {
             var dados = SQL.Q(BdItem.LAB_RELATORIOS,FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.INOVAR_ESTADO),
                 SQL.GetBdName(BdItem.SIGRESP),1), SQL.Parameter("anoLetivo", 0));

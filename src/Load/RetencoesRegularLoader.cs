@@ -86,12 +86,12 @@ order by FK_Aluno";
             var anosFiltro = new[] {anoLetivo, anoLetivo - 1, anoLetivo - 2, anoLetivo - 3};
 
 
-            DataTable primeiroPorcessoEmTodosOsAnosDoAluno;
+            DataTable primeiroProcessoEmTodosOsAnosDoAluno;
             // GetBdName supplies the database name so the query can use three-part names across
             // databases on one connection.
-            using (primeiroPorcessoEmTodosOsAnosDoAluno = SQL.Q(BdItem.Regular, FETCH_HISTORICO_ANO_COM_PERCURSO.FormatWith(SQL.GetBdName(BdItem.Ident), string.Join(",", anosFiltro), string.Join(",", lIDsAlunos)), SQL.EmptyParam))
+            using (primeiroProcessoEmTodosOsAnosDoAluno = SQL.Q(BdItem.Regular, FETCH_HISTORICO_ANO_COM_PERCURSO.FormatWith(SQL.GetBdName(BdItem.Ident), string.Join(",", anosFiltro), string.Join(",", lIDsAlunos)), SQL.EmptyParam))
             {
-                foreach (DataRow dr in primeiroPorcessoEmTodosOsAnosDoAluno.Rows)
+                foreach (DataRow dr in primeiroProcessoEmTodosOsAnosDoAluno.Rows)
                 {
                     var lAnos = result.Try(dr.Try("FK_Aluno", 0), new List<int>());
                     // Levels are appended in row order, so a level recorded in several years

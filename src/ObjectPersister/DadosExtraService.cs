@@ -15,7 +15,7 @@ namespace Caracterizacao.ObjectPersister
 {
     public class DadosExtraService
     {
-        const string KEY_PERFIX = "CaratericaoExtra";
+        const string KEY_PREFIX = "CaratericaoExtra";
         const string DELIMITER = "#";
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Caracterizacao.ObjectPersister
         /// </summary>
         private static string BuildKey(string numeroProcesso, int anoLetivo)
         {
-            return anoLetivo + DELIMITER + KEY_PERFIX + DELIMITER + numeroProcesso;
+            return anoLetivo + DELIMITER + KEY_PREFIX + DELIMITER + numeroProcesso;
         }
 
         /// <summary>

@@ -313,7 +313,7 @@ namespace Caracterizacao.ViewLogic
                     // An "Outros" caption with more than one active question is folded into one
                     // line: each question contributes its "Sim" count, labelled by its property
                     // name.
-                    var bIsOutrosWIthMultipleChoice = lConfig.Count() > 1 && leg == "Outros";
+                    var bIsOutrosWithMultipleChoice = lConfig.Count() > 1 && leg == "Outros";
 
                     List<Tuple<string, int>> lValoresOutros = new List<Tuple<string, int>>();
 
@@ -360,28 +360,28 @@ namespace Caracterizacao.ViewLogic
                         // True when any count is labelled "sim", compared case-insensitively.
                         var bDontHaveOtherDefault = lValores.Exists(x => x.Item1.ToLower() == "Sim".ToLower());
 
-                        if (!bIsOutrosWIthMultipleChoice && config.ComTotais)
+                        if (!bIsOutrosWithMultipleChoice && config.ComTotais)
                         {
                             // The total is the sum of the shown counts, not the number of
                             // students. In multiple-choice questions, a student adds one for each
                             // option chosen.
                             l.Add(Tuple.Create("Total", lValores.Sum(x => x.Item2).ToString()));
                         }
-                        if (!bIsOutrosWIthMultipleChoice && config.ComMedia)
+                        if (!bIsOutrosWithMultipleChoice && config.ComMedia)
                         {
                             // Mean of the numeric answers, formatted with two decimals.
                             l.Add(Tuple.Create("Média", ListaValor(config.Propriadade).Select(x => x).Mean().ToString("0.00")));
                         }
 
-                        if (bIsOutrosWIthMultipleChoice && bDontHaveOtherDefault)
+                        if (bIsOutrosWithMultipleChoice && bDontHaveOtherDefault)
                         {
                             lValoresOutros.Add(Tuple.Create(config.Propriadade, lValores.FirstOrDefault(x => x.Item1.ToLower() == "Sim".ToLower()).Item2));
                         }
-                        else if (bIsOutrosWIthMultipleChoice && !bDontHaveOtherDefault)
+                        else if (bIsOutrosWithMultipleChoice && !bDontHaveOtherDefault)
                         {
                             lValoresOutros.Add(Tuple.Create(config.Propriadade, 0));
                         }
-                        else if (!bIsOutrosWIthMultipleChoice)
+                        else if (!bIsOutrosWithMultipleChoice)
                         {
                             lLines.Add(new DataViewLine
                             {
@@ -395,7 +395,7 @@ namespace Caracterizacao.ViewLogic
                         lastProp = config.Propriadade;
                     }
 
-                    if (bIsOutrosWIthMultipleChoice)
+                    if (bIsOutrosWithMultipleChoice)
                     {
                         // The merged "Outros" line takes the order of the last question processed
                         // under that caption.
