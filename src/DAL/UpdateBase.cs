@@ -35,11 +35,11 @@ namespace Caracterizacao.DAL
                 last = new VersionedHistoryRegistry.History();
             }
 
-            var allMigrations = Assembly.GetExecutingAssembly();
+            var assembly = Assembly.GetExecutingAssembly();
 
             var baseType = typeof(UpdateBase);
 
-            foreach (var item in allMigrations
+            foreach (var item in assembly
                                        .GetTypes()
                                        .Where(t => t != baseType && baseType.IsAssignableFrom(t))
                                        .Select(t => (UpdateBase)Activator.CreateInstance(t))

@@ -118,9 +118,9 @@ where PK_Matricula in ({0}) and AlunoComEnsinoArticulado = 1 ";
 
             // An enrolment counts if it has a curriculum-addition row or carries the
             // AlunoComEnsinoArticulado flag, so the two ID lists are merged.
-            var lDataTable23 = SQL.Q(BdItem.Secundario, FETCH_ENSINO_ARTICULADO_MATRICULA.FormatWith(string.Join(",", lIDsMatricula)), SQL.EmptyParam);
+            var lDataTableMatricula = SQL.Q(BdItem.Secundario, FETCH_ENSINO_ARTICULADO_MATRICULA.FormatWith(string.Join(",", lIDsMatricula)), SQL.EmptyParam);
 
-            lListaResult.AddRange(lDataTable23.Distinct("PK_Matricula"));
+            lListaResult.AddRange(lDataTableMatricula.Distinct("PK_Matricula"));
 
             // Distinct drops enrolments found by both queries. It is deferred, so every
             // enumeration, including each Contains call by a caller, re-runs it over the merged

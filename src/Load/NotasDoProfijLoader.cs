@@ -70,7 +70,7 @@ namespace Caracterizacao.Load
         /// </summary>
         public static Dictionary<int, int> DaNegativasBasico(IEnumerable<int> idsAlunos, int anoLetivo)
         {
-            var negativasDoAplJa = new Dictionary<int, int>();
+            var negativasPorAluno = new Dictionary<int, int>();
 
             ExamesService s = new ExamesService();
 
@@ -91,7 +91,7 @@ namespace Caracterizacao.Load
 
                     // Non-numeric grades are ignored. For example, final scores "2", "3", "1" and
                     // "NA" give a count of 2.
-                    negativasDoAplJa[idAluno] = s.GetFinalScore(idMatricula)
+                    negativasPorAluno[idAluno] = s.GetFinalScore(idMatricula)
                         .Where(x => x.NotaFinal.IsNumeric() && double.Parse(x.NotaFinal) < 3).Count();
                
 
@@ -99,7 +99,7 @@ namespace Caracterizacao.Load
 
             }
 
-            return negativasDoAplJa;
+            return negativasPorAluno;
         }
 
         /// <summary>

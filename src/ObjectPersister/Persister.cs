@@ -59,7 +59,7 @@ namespace Caracterizacao.ObjectPersister
         /// </summary>
         const string insertQuery = "insert into {0} values(@key, @value, getdate(), getdate())";
         const string existsQuery = "select 1 from {0} where {1} = @key";
-        const string tooOldQuery = "select 1 from {0} where {1} = @key and ModifiedOn > @validity";
+        const string fresherThanQuery = "select 1 from {0} where {1} = @key and ModifiedOn > @validity";
         const string loadQuery = "select Model from {0} where {1} = @key";
 
         public static void SerializeModel<T>(T m, string key)
@@ -161,7 +161,7 @@ namespace Caracterizacao.ObjectPersister
         static bool IsFresherThan(string key, System.DateTime validity)
         {
             return SQL.Q(Software.Saga,
-                    tooOldQuery.FormatWith(DataStoreName, PkField),
+                    fresherThanQuery.FormatWith(DataStoreName, PkField),
                     SQL.Parameter("key", key), SQL.Parameter("validity", validity))
                 .FirstCell(0) > 0;
         }

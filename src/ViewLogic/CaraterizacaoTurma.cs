@@ -155,9 +155,9 @@ namespace Caracterizacao.ViewLogic
                 return lVals;
             }
 
-            foreach (var sss in Caraterizacoes.Where(x => !Utils.IsEmpty(x.Valor(propriadade))).Select(x => x.Valor(propriadade)).ToList())
+            foreach (var valor in Caraterizacoes.Where(x => !Utils.IsEmpty(x.Valor(propriadade))).Select(x => x.Valor(propriadade)).ToList())
             {
-                vals.AddRange(EJson(sss) && sss.FromJson<List<string>>() != null ? sss.FromJson<List<string>>().Distinct() : new string[] { sss }.ToList());
+                vals.AddRange(EJson(valor) && valor.FromJson<List<string>>() != null ? valor.FromJson<List<string>>().Distinct() : new string[] { valor }.ToList());
             }
           
 
@@ -358,7 +358,7 @@ namespace Caracterizacao.ViewLogic
 
 
                         // True when any count is labelled "sim", compared case-insensitively.
-                        var bDontHaveOtherDefault = lValores.Exists(x => x.Item1.ToLower() == "Sim".ToLower());
+                        var bHasSim = lValores.Exists(x => x.Item1.ToLower() == "Sim".ToLower());
 
                         if (!bIsOutrosWithMultipleChoice && config.ComTotais)
                         {
@@ -373,11 +373,11 @@ namespace Caracterizacao.ViewLogic
                             l.Add(Tuple.Create("Média", ListaValor(config.Propriadade).Select(x => x).Mean().ToString("0.00")));
                         }
 
-                        if (bIsOutrosWithMultipleChoice && bDontHaveOtherDefault)
+                        if (bIsOutrosWithMultipleChoice && bHasSim)
                         {
                             lValoresOutros.Add(Tuple.Create(config.Propriadade, lValores.FirstOrDefault(x => x.Item1.ToLower() == "Sim".ToLower()).Item2));
                         }
-                        else if (bIsOutrosWithMultipleChoice && !bDontHaveOtherDefault)
+                        else if (bIsOutrosWithMultipleChoice && !bHasSim)
                         {
                             lValoresOutros.Add(Tuple.Create(config.Propriadade, 0));
                         }
@@ -480,14 +480,14 @@ namespace Caracterizacao.ViewLogic
                 return valuesVals;
             }
 
-            foreach (var sss in Caraterizacoes.Where(x => !Utils.IsEmpty(x.Valor(propriadade))).Select(x => x.Valor(propriadade)).ToList())
+            foreach (var valor in Caraterizacoes.Where(x => !Utils.IsEmpty(x.Valor(propriadade))).Select(x => x.Valor(propriadade)).ToList())
             {
-                List<string> ll = sss.FromJson<List<string>>();
-                if (!EJson(sss) || ll == null)
+                List<string> lista = valor.FromJson<List<string>>();
+                if (!EJson(valor) || lista == null)
                 {
-                   ll = new List<string>();
+                   lista = new List<string>();
                 }
-                valuesVals.AddRange(ll);
+                valuesVals.AddRange(lista);
 
             }
 
