@@ -55,7 +55,7 @@ namespace Caracterizacao.Config
 
 		private string BuildKey()
 		{
-			return $"{KEY_PREFIX}{DELIMITER}{this.anoLetivo.ToString()}";
+			return $"{KEY_PREFIX}{DELIMITER}{this.anoLetivo}";
 		}
 
 		private void Refresh()

@@ -40,7 +40,7 @@ namespace Caracterizacao.DAL
         {
             List<int> IDsDasInstituicoes = new List<int>();
 
-            foreach (string key in InovarMais.Core.SQL.Q(BdItem.inovarDados, $"Select  {PkField} from {DataStoreName} where {PkField} like '{KEY_PREFIX}%'", SQL.EmptyParam).Distinct<string>(PkField))
+            foreach (string key in SQL.Q(BdItem.inovarDados, $"Select  {PkField} from {DataStoreName} where {PkField} like '{KEY_PREFIX}%'", SQL.EmptyParam).Distinct<string>(PkField))
             {
 
                 // The ID is the text after the last '#': "Caraterizacao#42" gives "42", while a

@@ -38,7 +38,7 @@ namespace Caracterizacao.DAL
         {
             List<int> IDsDasInstituicoes = new List<int>();
             
-            foreach (string key in InovarMais.Core.SQL.Q(BdItem.inovarDados, $"Select  Pk_NewModelPersistence from _NewModelPersistence where Pk_NewModelPersistence like '{KEY_PREFIX}%'", SQL.EmptyParam).Distinct<string>("Pk_NewModelPersistence"))
+            foreach (string key in SQL.Q(BdItem.inovarDados, $"Select  Pk_NewModelPersistence from _NewModelPersistence where Pk_NewModelPersistence like '{KEY_PREFIX}%'", SQL.EmptyParam).Distinct<string>("Pk_NewModelPersistence"))
             {
                 
                 string ID = key.Split(DELIMITER.ToCharArray()).Last();

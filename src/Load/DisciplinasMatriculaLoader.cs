@@ -77,7 +77,7 @@ where PK_Matricula in ({0}) and AlunoComEnsinoArticulado = 1 ";
             if (lIDsMatricula.Count() == 0)
             {
 
-                lIDsMatricula = new List<int>() { 0 }.Select(x => x);
+                lIDsMatricula = new List<int>() { 0 };
             }
 
             foreach (DataRow item in SQL.Q(BdItem.Secundario, FETCH_GRUPOS_OPCAO_DISCIPLINAR.FormatWith(string.Join(",", lIDsMatricula)), SQL.EmptyParam).Rows)
@@ -96,7 +96,7 @@ where PK_Matricula in ({0}) and AlunoComEnsinoArticulado = 1 ";
             if (lIDsMatricula.Count() == 0)
             {
 
-                lIDsMatricula = new List<int>() { 0 }.Select(x => x);
+                lIDsMatricula = new List<int>() { 0 };
             }
 
             var lDataTable = SQL.Q(BdItem.Secundario, FETCH_PORTUGUES_LINGUA_NAO_MATERNA.FormatWith(string.Join(",", lIDsMatricula)), SQL.EmptyParam);
@@ -109,7 +109,7 @@ where PK_Matricula in ({0}) and AlunoComEnsinoArticulado = 1 ";
             if (lIDsMatricula.Count() == 0)
             {
 
-                lIDsMatricula = new List<int>() { 0 }.Select(x => x);
+                lIDsMatricula = new List<int>() { 0 };
             }
 
             var lDataTable = SQL.Q(BdItem.Secundario, FETCH_ENSINO_ARTICULADO.FormatWith(string.Join(",", lIDsMatricula)), SQL.EmptyParam);

@@ -87,7 +87,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2})";
             // As in DisciplinasMatriculaLoader, a lone 0 keeps the IN list from being empty.
             if (processos.Count() == 0)
             {
-                processos = new List<int>() { 0 }.Select(x => x);
+                processos = new List<int>() { 0 };
             }
             var rTable = SQL.Q(BdItem.CRUD, FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.Secundario), SQL.GetBdName(BdItem.Candidaturas), processos.ToCsv()),
                 SQL.Parameter("anoLetivo", anoLetivo));

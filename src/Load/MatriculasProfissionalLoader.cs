@@ -96,7 +96,7 @@ where T.AnoLectivo = @anoLetivo and LM.FK_SituacaoMatricula <> 6 and I.NumeroPro
         {
             if (processos.Count() == 0)
             {
-                processos = new List<int>() { 0 }.Select(x => x);
+                processos = new List<int>() { 0 };
             }
             var sqlStatement = FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.Candidaturas), processos.ToCsv(), SQL.GetBdName(BdItem.CRUD));
 

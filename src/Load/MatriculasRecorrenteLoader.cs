@@ -100,7 +100,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and LM.FK_SituacaoM
 
             if (processos.Count() == 0)
             {
-                processos = new[] { 0 }.ToList().Select(x => x);
+                processos = new[] { 0 };
             }
             // Process numbers are written into the query text, while the year and the class id are
             // sent as SQL parameters.
@@ -118,21 +118,12 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and LM.FK_SituacaoM
             }
 
             var dados =SQL.Q(BdItem.LAB_RELATORIOS, query, SQL.Parameter("anoLetivo", anoLetivo), param.ToArray());
-            dados.Distinct("LOAD_HELPER_IDMatricula");
-            dados.Distinct("LOAD_HELPER_IDAluno");
 
             // Every column is made writable so that values can be assigned to the placeholder
             // columns of the returned table.
             foreach (var cln in dados.ColumnNames())
             {
                 dados.Columns[cln].ReadOnly = false;
-            }
-
-            foreach (DataRow row in dados.Rows)
-            {
-                var idMatricula = row.Try("LOAD_HELPER_IDMatricula", 0);
-                var idAluno = row.Try("LOAD_HELPER_IDAluno", 0);
-                var ano = row.Try<string>("LOAD_HELPER_Ano", "");
             }
 
             return dados;

@@ -99,7 +99,7 @@ where T.AnoLectivo = @anoLetivo and I.NumeroProcesso in({2}) and M.FK_SituacaoDa
 
             if (processos.Count() == 0)
             {
-                processos = new[] { 0 }.ToList().Select(x => x);
+                processos = new[] { 0 };
             }
             string query = FETCH_ALUNOS.FormatWith(SQL.GetBdName(BdItem.INOVAR_ESTADO),
                 SQL.GetBdName(BdItem.SIGRESP), processos.ToCsv());

@@ -71,10 +71,9 @@ group by fk_aluno";
         public static Dictionary<int, int> DaNegativasSecundario(IEnumerable<int> idsAlunos, int anoLetivo)
         {
             var result = new Dictionary<int, int>();
-            const string q = QUERY_NEGATIVAS_SECUNDARIO;
             // Students with no matching grade lines get no key here, so callers must handle a
             // missing id rather than expect a 0.
-            using (var dt = SQL.Q(BdItem.Regular, q.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
+            using (var dt = SQL.Q(BdItem.Regular, QUERY_NEGATIVAS_SECUNDARIO.FormatWith(idsAlunos.DefaultIfEmpty().ToCsv()), SQL.Parameter("anoLetivo", anoLetivo)))
             {
                 foreach (DataRow r in dt.Rows)
                 {

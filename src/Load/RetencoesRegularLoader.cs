@@ -86,10 +86,9 @@ order by FK_Aluno";
             var anosFiltro = new[] {anoLetivo, anoLetivo - 1, anoLetivo - 2, anoLetivo - 3};
 
 
-            DataTable primeiroProcessoEmTodosOsAnosDoAluno;
             // GetBdName supplies the database name so the query can use three-part names across
             // databases on one connection.
-            using (primeiroProcessoEmTodosOsAnosDoAluno = SQL.Q(BdItem.Regular, FETCH_HISTORICO_ANO_COM_PERCURSO.FormatWith(SQL.GetBdName(BdItem.Ident), string.Join(",", anosFiltro), string.Join(",", lIDsAlunos)), SQL.EmptyParam))
+            using (var primeiroProcessoEmTodosOsAnosDoAluno = SQL.Q(BdItem.Regular, FETCH_HISTORICO_ANO_COM_PERCURSO.FormatWith(SQL.GetBdName(BdItem.Ident), string.Join(",", anosFiltro), string.Join(",", lIDsAlunos)), SQL.EmptyParam))
             {
                 foreach (DataRow dr in primeiroProcessoEmTodosOsAnosDoAluno.Rows)
                 {
@@ -181,12 +180,9 @@ order by FK_Aluno";
                 if (field != 0)
                 {
                     var valueField = r.Try(fieldValue, 0);
-                    if (field != 0)
+                    for (var i = 0; i < valueField; i++)
                     {
-                        for (var i = 0; i < valueField; i++)
-                        {
-                            result.Add(field);
-                        }
+                        result.Add(field);
                     }
                 }
             }

@@ -83,7 +83,7 @@ namespace Caracterizacao.ViewLogic
             AnoLetivo = anoLetivo;
             // The configuration service is scoped to the school year, so the same id can resolve
             // to different questionnaires in different years.
-            var questionario = new Caracterizacao.Config.ConfigService(AnoLetivo).GetQuestionarioOuModelo(idQuestionario);
+            var questionario = new ConfigService(AnoLetivo).GetQuestionarioOuModelo(idQuestionario);
 
             // Empty lists let every later Any() check return early instead of failing on null.
             if (questionario == null)
@@ -204,9 +204,9 @@ namespace Caracterizacao.ViewLogic
                 // For {"10":"12"}, GetRange yields "10","11","12", the counts of those three
                 // values are summed, and the label becomes "[10 , 12]". When both bounds are
                 // equal, the label is just the key.
-                var lRange = GetRange(kv.Key.ToString(), kv.Value.ToString());
+                var lRange = GetRange(kv.Key, kv.Value);
 
-                lVals.Add(Tuple.Create(kv.Key.ToString() == kv.Value.ToString() ? kv.Key.ToString() : "[" + kv.Key.ToString() + " , " + kv.Value.ToString() + "]",
+                lVals.Add(Tuple.Create(kv.Key == kv.Value ? kv.Key : "[" + kv.Key + " , " + kv.Value + "]",
                                        countTupleList.Where(t => lRange.Contains(t.Item1)).Sum(v => v.Item2)));
             }
 
@@ -370,7 +370,7 @@ namespace Caracterizacao.ViewLogic
                         if (!bIsOutrosWithMultipleChoice && config.ComMedia)
                         {
                             // Mean of the numeric answers, formatted with two decimals.
-                            l.Add(Tuple.Create("Média", ListaValor(config.Propriadade).Select(x => x).Mean().ToString("0.00")));
+                            l.Add(Tuple.Create("Média", ListaValor(config.Propriadade).Mean().ToString("0.00")));
                         }
 
                         if (bIsOutrosWithMultipleChoice && bHasSim)
