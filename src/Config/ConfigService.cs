@@ -33,7 +33,7 @@ namespace Caracterizacao.Config
 			// The prefix and delimiter are stripped from each key, so a key built by BuildKey
 			// gives back its year number. Keys whose remainder isn't an integer are skipped, and
 			// the concurrent bag returns years in no set order.
-			var pattern = $"{KEY_PREFIX}#";
+			var pattern = $"{KEY_PREFIX}{DELIMITER}";
 			var keys = Persister.GetKeysLike(pattern).ToList();
 			if (keys == null || !keys.Any())
 				return new List<int>();
@@ -182,7 +182,7 @@ namespace Caracterizacao.Config
 					return q;
 			}
 
-			var modelo = lista.FirstOrDefault(x => x != null && x.ID == "994DE5B7-023B-4505-A3C0-F2693879F9C9");
+			var modelo = lista.FirstOrDefault(x => x != null && x.ID == DefaultConfig.GUIDDEFAULT);
 			if (modelo != null)
 				return modelo;
 
